@@ -1,0 +1,12 @@
+namespace BririRel.Camera
+{
+    /// <summary>
+    /// Camera behaviour modes; None disables both.
+    /// </summary>
+    internal enum CameraMode
+    {
+        FollowTarget,
+        ShowRoomCenter,
+        None
+    }
+}

@@ -1,0 +1,14 @@
+namespace BririRel.DogNavigation
+{
+    /// <summary>
+    /// Kind of cell in the dog navigation grid.
+    /// </summary>
+    public enum GridFieldType
+    {
+        E,
+        Pulled,
+        Obstacle,
+        Return,
+        Pull,
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace BririRel.HUD
+{
+    /// <summary>
+    /// Runs in the editor too, but its update does nothing.
+    /// </summary>
+    [ExecuteInEditMode]
+    public class ControlButtonOrientation : MonoBehaviour
+    {
+        #region Functions
+
+        private void Update()
+        {
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace BririRel.Shader
+{
+    public enum OutlineColorPreset
+    {
+        None,
+        Interactable,
+        Actor
+    }
+}

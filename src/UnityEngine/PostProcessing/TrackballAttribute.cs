@@ -1,0 +1,15 @@
+namespace UnityEngine.PostProcessing
+{
+	/// <summary>
+	/// Method named by string, so renaming that method won't update it.
+	/// </summary>
+	public sealed class TrackballAttribute : PropertyAttribute
+	{
+		public readonly string method;
+
+		public TrackballAttribute(string method)
+		{
+			this.method = method;
+		}
+	}
+}
