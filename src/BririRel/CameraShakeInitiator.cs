@@ -23,7 +23,7 @@ namespace BririRel
         {
             // GetComponentInParent also checks the main camera itself; the setter caps the sum at
             // 1.
-            Camera.main.GetComponentInParent<ShakeCamera>().Trauma += trauma;
+            UnityEngine.Camera.main.GetComponentInParent<ShakeCamera>().Trauma += trauma;
         }
     }
 }

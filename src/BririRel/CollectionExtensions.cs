@@ -50,6 +50,14 @@ namespace BririRel
         }
 
         /// <summary>
+        /// Returns true if the list has no elements.
+        /// </summary>
+        public static bool IsEmpty<T>(this IList<T> list)
+        {
+            return list.Count == 0;
+        }
+
+        /// <summary>
         /// We only have a List<T>.ForEach so far
         /// This one here is a shortcut that creates it for simple Ts, just as ForEach does for enumerables
         /// Use foreach for more elaborate implementations
@@ -247,6 +255,14 @@ namespace BririRel
         public static IDictionary<K, V> Merge<K, V>(this IDictionary<K, V> dictionary, IDictionary<K, V> inputDictionary, bool overwrite)
         {
             return overwrite ? dictionary.Merge(inputDictionary, OverWrite) : dictionary.Merge(inputDictionary, null);
+        }
+
+        /// <summary>
+        /// Returns the values of the given keys that the dictionary holds, in the order of the keys.
+        /// </summary>
+        public static IEnumerable<V> GetAvailableValues<K, V>(this IDictionary<K, V> dictionary, IEnumerable<K> keys)
+        {
+            return keys.Where(dictionary.ContainsKey).Select(key => dictionary[key]);
         }
         #endregion
 

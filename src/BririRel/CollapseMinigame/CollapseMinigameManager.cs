@@ -1,6 +1,5 @@
 using FullSerializer;
 using BririRel.MainCharacter;
-using BririRel.Map;
 using BririRel.SceneChange;
 using BririRel.State;
 using System.Collections;

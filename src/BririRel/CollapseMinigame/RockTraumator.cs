@@ -35,8 +35,8 @@ namespace BririRel.CollapseMinigame
                 shake = Mathf.InverseLerp(cutoffDistance, 0, distance);
             }
 
-            if(Camera.main != null) {
-                Camera.main.GetComponentInParent<ShakeCamera>().Trauma += shake * maxTrauma;
+            if(UnityEngine.Camera.main != null) {
+                UnityEngine.Camera.main.GetComponentInParent<ShakeCamera>().Trauma += shake * maxTrauma;
             }
         }
 

@@ -7,6 +7,7 @@ using UnityEngine;
 
 using BririRel.Serialization.Schema;
 using BririRel.Audio;
+using Action = System.Action;
 
 
 namespace BririRel.DialogBattle {

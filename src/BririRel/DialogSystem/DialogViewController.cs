@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
+using Action = System.Action;
 
 namespace BririRel.DialogSystem {
     public class DialogViewController : MonoBehaviour {
@@ -73,8 +74,8 @@ namespace BririRel.DialogSystem {
             DisplayHighlight(highlight);
             DisplaySpeaker(speakerId);
 
-            // A choice takes priority over dialogEnd, so both set shows the Question marker.
-            var endType = choice ? ContinueSymbolType.Question : dialogEnd ? ContinueSymbolType.End : ContinueSymbolType.Continue;
+            // A choice takes priority over dialogEnd, so both set shows the Choice marker.
+            var endType = choice ? ContinueSymbolType.Choice : dialogEnd ? ContinueSymbolType.End : ContinueSymbolType.Continue;
 
             // For a choice, the caller's callback is not used; the choices open once the text
             // finishes.

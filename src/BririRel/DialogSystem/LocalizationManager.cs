@@ -11,7 +11,7 @@ using BririRel.Serialization.Schema;
 using BririRel.State;
 using UnityEngine;
 using Object = System.Object;
-using static CollectionExtensions;
+using static BririRel.CollectionExtensions;
 
 namespace BririRel.DialogSystem
 {

@@ -81,7 +81,7 @@ namespace BririRel.DogNavigation
             }
 
             GridFieldType field = this.obstacleData[this.GetIndexOfVectorInt(gridPosition)];
-            return field == GridFieldType.Empty ||
+            return field == GridFieldType.E ||
                    field == GridFieldType.Pulled;
         }
 

@@ -3,6 +3,7 @@ using BririRel.SceneChange;
 using BririRel.Serialization.Schema;
 using BririRel.State;
 using BririRel.Audio;
+using BririRel.HUD;
 using System.Collections;
 
 namespace BririRel.Environment {
@@ -28,7 +29,7 @@ namespace BririRel.Environment {
         private Coroutine waitAMomentAndChangeSceneRoutine;
 
         private void OnTriggerEnter(Collider other) {
-            if (direction == Direction.Nothing) {
+            if (direction == Direction.None) {
                 Debug.LogWarning("SceneChangeTrigger to '" + destinationSceneName + "'/'" +destinationSceneSpawnName+"' has no direction defined. Any walking direction of the player is applicable for room change. Please define a direction.");
             }
 
@@ -67,7 +68,7 @@ namespace BririRel.Environment {
         }
 
         public void ShowRoomNameOnHUD() {
-            if (InputStateManagerPlayerContext.Instance.State == PlayerInputState.Default) {
+            if (InputStateManagerPlayerContext.Instance.PlayerState == PlayerInputState.Default) {
                 InputStateManagerPlayerContext.Instance.RoomName.DisplayRoomName(destinationSceneName);
             }
         }
@@ -92,7 +93,7 @@ namespace BririRel.Environment {
                 if (Mathf.Abs(axisH) > 0.01 || Mathf.Abs(axisV) > 0.01)
                 {
                     Direction currentInputDirection = new Vector3(axisH, 0, axisV).AsAnimationDirection();
-                    if (currentInputDirection == direction || direction == Direction.Nothing) {
+                    if (currentInputDirection == direction || direction == Direction.None) {
                         // Adds fixed steps, so with a 0.02 s step the change happens on the sixth
                         // matching step.
                         secondsFacingDoor += Time.fixedDeltaTime;

@@ -3,14 +3,6 @@ using UnityEngine;
 
 namespace BririRel.Interactable
 {
-    /// <summary>
-    /// Handles Events fired by the 'events'-property in an 'IEntry' instance definition
-    /// </summary>
-    /// <param name="eventCaseIdentifier">
-    /// is the identifier passed when invoking the event
-    /// </param>
-    public delegate void InteractableEventHandler(string eventCaseIdentifier);
-
     public static class InteractableEventManager
     {
         /// <summary>

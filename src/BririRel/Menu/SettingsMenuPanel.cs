@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Diagnostics;
 using BririRel.Achievements;
-using BririRel.AuthoringUtility;
 using BririRel.DialogSystem;
 using BririRel.HUD;
 using BririRel.State;
@@ -48,7 +47,7 @@ namespace BririRel.Menu
             else
             {
                 OnScreenControls.CurrentInputType = OnScreenControls.CurrentInputType == InputType.Keyboard
-                    ? InputType.Gamepad
+                    ? InputType.Xbox
                     : InputType.Keyboard;
             }
 

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using static CollectionExtensions;
+using static BririRel.CollectionExtensions;
 
 namespace BririRel.Serialization
 {

@@ -45,8 +45,8 @@ namespace BririRel.Shader
         [Tooltip("Width of the outline, in texels")]
         [SerializeField] [Range(0f, 10f)] private float outlineWidth = 1f;
         /// <summary>
-        /// Any value other than Manual overwrites outlineColor on each refresh, so a hand-set
-        /// colour only lasts while the preset is Manual.
+        /// Any value other than None overwrites outlineColor on each refresh, so a hand-set
+        /// colour only lasts while the preset is None.
         /// </summary>
         [SerializeField] private OutlineColorPreset colorPreset = OutlineColorPreset.Interactable;
         [Tooltip("Color of the outline")]
@@ -343,7 +343,7 @@ namespace BririRel.Shader
 
             // Setting OutlineColor runs this method once more. The nested pass resolves the same
             // colour, so its setter sees no change and the recursion stops after one level.
-            if (ColorPreset != OutlineColorPreset.Manual)
+            if (ColorPreset != OutlineColorPreset.None)
             {
                 OutlineColor = ColorPreset.Resolve();
             }

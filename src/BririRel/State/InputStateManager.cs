@@ -1,12 +1,8 @@
 using UnityEngine;
-using BririRel.LanguageAPI;
 using System;
 using BririRel.DialogSystem;
 using BririRel.HUD;
-using BririRel.Navigation;
-using BririRel.StateMachine;
 using UnityEngine.Events;
-using BririRel.Sound;
 
 namespace BririRel.State
 {
@@ -31,7 +27,7 @@ namespace BririRel.State
             }
         }
         [NonSerialized]
-        protected InputState state = InputState.Neutral;
+        protected InputState state = InputState.None;
 
         protected void Awake()
         {

@@ -78,7 +78,7 @@ namespace BririRel.Serialization.Converter
             return new Color(r / 255f, g / 255f, b / 255f);
         }
 
-        public static string QualifyDialogBattleVariableKey(string unqualifiedKey)
+        public static string QualifyDialogBattleVariableKey(this string unqualifiedKey)
         {
             // Keys already under "btl/" or an interactable prefix ("ia", "itm", "skl", "col",
             // "$this") are kept unchanged.
@@ -102,7 +102,7 @@ namespace BririRel.Serialization.Converter
         /// Returns a new Phrase, and the input is left unchanged. Every "$" in the text is replaced
         /// by the qualifier, not just the first one.
         /// </summary>
-        public static Phrase QualifyPhrase(Phrase phrase, string qualifier)
+        public static Phrase QualifyPhrase(this Phrase phrase, string qualifier)
         {
             return new Phrase(
                 phrase.speaker,
@@ -139,7 +139,7 @@ namespace BririRel.Serialization.Converter
             return parsedSuccessfully;
         }
 
-        public static string QualifyInteractableVariableKey(string unqualifiedKey, string interactableId)
+        public static string QualifyInteractableVariableKey(this string unqualifiedKey, string interactableId)
         {
             // The interactable pattern is matched before the tmp check, but its result is used
             // only when the key is not a tmp key.
@@ -352,7 +352,7 @@ namespace BririRel.Serialization.Converter
         /// A null define gives null, and the clone is what gets changed. The key maps are rebuilt,
         /// so two keys that turn into the same numbered key make ToDictionary throw.
         /// </summary>
-        public static Definitions NumerateDefinitions(Definitions define, string interactableId, int numericValue)
+        public static Definitions NumerateDefinitions(this Definitions define, string interactableId, int numericValue)
         {
             if (define == null) return null;
 
@@ -376,7 +376,7 @@ namespace BririRel.Serialization.Converter
         /// <summary>
         /// Unlike NumerateDefinitions, there is no null check on require.
         /// </summary>
-        public static Requirements NumerateRequirements(Requirements require, string interactableId, int numericValue)
+        public static Requirements NumerateRequirements(this Requirements require, string interactableId, int numericValue)
         {
             var processed = require.Clone();
 

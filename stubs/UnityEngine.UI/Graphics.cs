@@ -1,0 +1,59 @@
+// Stand-in for UnityEngine.UI's Graphic, Image, Text, BaseMeshEffect and VertexHelper, and UnityEngine's UIVertex, written from src/'s callers.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public struct UIVertex
+    {
+        public Vector3 position;
+        public Color32 color;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    // Nothing is drawn: a Graphic keeps its colour and rect; SetVerticesDirty only marks it.
+    [RequireComponent(typeof(RectTransform))]
+    public class Graphic : MonoBehaviour
+    {
+        private Color colorValue = Color.white;
+        internal bool verticesDirty = true;
+
+        public virtual Color color { get => colorValue; set { colorValue = value; SetVerticesDirty(); } }
+        public RectTransform rectTransform => transform as RectTransform;
+        public virtual void SetVerticesDirty() => verticesDirty = true;
+    }
+
+    public class Image : Graphic
+    {
+        private Sprite spriteValue;
+        public Sprite sprite { get => spriteValue; set { spriteValue = value; SetVerticesDirty(); } }
+    }
+
+    // A legacy UI text: sizes come from the plain text layout (see TextLayout).
+    public class Text : Graphic, ILayoutSource
+    {
+        private string textValue = "";
+        public string text { get => textValue; set { textValue = value ?? ""; SetVerticesDirty(); } }
+        public int fontSize { get; set; } = 14;
+        public float preferredWidth => TextLayout.Width(TextLayout.Lay(textValue, fontSize, 0f, out _));
+        public float preferredHeight => TextLayout.Height(TextLayout.Lay(textValue, fontSize, rectTransform != null ? rectTransform.rect.width : 0f, out _), fontSize);
+    }
+
+    public abstract class BaseMeshEffect : MonoBehaviour
+    {
+        protected Graphic graphic => GetComponent<Graphic>();
+        public abstract void ModifyMesh(VertexHelper vh);
+    }
+
+    // A list of UI vertices that a mesh effect reads and rewrites.
+    public class VertexHelper
+    {
+        private readonly List<UIVertex> vertices = new List<UIVertex>();
+
+        public int currentVertCount => vertices.Count;
+        public void AddVert(UIVertex v) => vertices.Add(v);
+        public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = vertices[i];
+        public void SetUIVertex(UIVertex vertex, int i) => vertices[i] = vertex;
+    }
+}

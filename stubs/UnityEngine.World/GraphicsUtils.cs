@@ -1,0 +1,13 @@
+// Stand-in for the post-processing stack's GraphicsUtils: only Destroy, as MaterialFactory calls it.
+namespace UnityEngine.PostProcessing
+{
+    public static class GraphicsUtils
+    {
+        public static void Destroy(Object obj)
+        {
+            if (obj == null) return;
+            if (Application.isPlaying) Object.Destroy(obj);
+            else Object.DestroyImmediate(obj);
+        }
+    }
+}

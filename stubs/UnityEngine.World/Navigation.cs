@@ -1,0 +1,32 @@
+// Stand-in for UnityEngine.AI's NavMeshAgent: a plain engine replacement written from src/'s callers.
+// There is no navigation mesh: the agent walks straight towards its destination at its speed.
+namespace UnityEngine.AI
+{
+    public class NavMeshAgent : Behaviour
+    {
+        private Vector3 target;
+        private bool hasTarget;
+
+        public float speed { get; set; } = 3.5f;
+        public float stoppingDistance { get; set; }
+        public bool isStopped { get; set; }
+        public Vector3 destination { get => hasTarget ? target : transform.position; set => SetDestination(value); }
+        public float remainingDistance => hasTarget ? Vector3.Distance(transform.position, target) : 0f;
+
+        public bool SetDestination(Vector3 target)
+        {
+            this.target = target;
+            hasTarget = true;
+            return true;
+        }
+
+        private void OnDisable() => hasTarget = false;
+
+        private void Update()
+        {
+            if (!hasTarget || isStopped) return;
+            float left = remainingDistance - stoppingDistance;
+            if (left > 0) transform.position = Vector3.MoveTowards(transform.position, target, Mathf.Min(speed * Time.deltaTime, left));
+        }
+    }
+}

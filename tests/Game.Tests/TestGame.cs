@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using BririRel.Serialization;
+using FullSerializer;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Base of every test: a fresh stand-in engine, with persistent data in a folder of its own.
+    /// </summary>
+    public abstract class TestGame : IDisposable
+    {
+        protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "BririRelTests", Guid.NewGuid().ToString("N"));
+
+        protected TestGame()
+        {
+            StandIn.Reset();
+            StandIn.SetDataFolders(DataFolder);
+        }
+
+        public virtual void Dispose()
+        {
+            StandIn.Reset();
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+
+        /// <summary>Reads JSON through the game's own serializer, converters and processors.</summary>
+        protected static T Parse<T>(string json)
+        {
+            object value = null;
+            SerializationSystem.Serializer.TryDeserialize(fsJsonParser.Parse(json), typeof(T), ref value).AssertSuccessWithoutWarnings();
+            return (T)value;
+        }
+    }
+}
