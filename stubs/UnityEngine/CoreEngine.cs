@@ -360,11 +360,7 @@ namespace UnityEngine
         {
             foreach (FieldInfo f in Fields(clone.GetType()))
             {
-                if (f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string) || f.IsInitOnly && f.DeclaringType.Assembly == typeof(Engine).Assembly && f.Name == "components") 
-                {
-                    if (f.Name == "components") f.SetValue(clone, ((List<Component>)f.GetValue(clone)).Select(c => (Component)map[c]).ToList());
-                    continue;
-                }
+                if (f.FieldType.IsPrimitive || f.FieldType.IsEnum || f.FieldType == typeof(string)) continue;
                 object value = f.GetValue(clone);
                 object mapped = CloneValue(value, map, 0);
                 if (!ReferenceEquals(mapped, value)) f.SetValue(clone, mapped);
@@ -390,7 +386,7 @@ namespace UnityEngine
                 foreach (object item in (IList)value) list.Add(CloneValue(item, map, depth + 1));
                 return list;
             }
-            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && !(value is Delegate) && !(value is IDictionary) && type.Assembly != typeof(Engine).Assembly
+            if (type.IsDefined(typeof(SerializableAttribute), false) && !type.IsPrimitive && !(value is Delegate) && !(value is IDictionary)
                 && type.Assembly != typeof(object).Assembly)
             {
                 object copy = CloneShallow(value);
