@@ -147,9 +147,9 @@ namespace BririRel
         }
 
         /// <summary>
-        /// 0.5 maps to -1, 1 to 0 and 1.5 to 1.
+        /// 0 maps to -1, 0.5 to 0 and 1 to 1.
         /// </summary>
-        public float MapPerlinNoise(float perlinValue) => (perlinValue - 1) * 2; //map from [0.5 .. 1.5] to [-1 .. 1] 
+        public float MapPerlinNoise(float perlinValue) => (perlinValue - 0.5f) * 2; //map from [0 .. 1] to [-1 .. 1] 
         #endregion
     }
 }

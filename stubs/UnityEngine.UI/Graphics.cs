@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI's Graphic, Image, Text, BaseMeshEffect and VertexHelper, and UnityEngine's UIVertex, written from src/'s callers.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -12,16 +13,37 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    // Nothing is drawn: a Graphic keeps its colour and rect; SetVerticesDirty only marks it.
+    // Nothing is drawn: a Graphic keeps its colour and rect; SetVerticesDirty marks it, and the
+    // canvas update of each frame rebuilds a marked one's vertices through its mesh effects.
     [RequireComponent(typeof(RectTransform))]
     public class Graphic : MonoBehaviour
     {
         private Color colorValue = Color.white;
         internal bool verticesDirty = true;
+        private VertexHelper mesh;
 
         public virtual Color color { get => colorValue; set { colorValue = value; SetVerticesDirty(); } }
         public RectTransform rectTransform => transform as RectTransform;
         public virtual void SetVerticesDirty() => verticesDirty = true;
+        private protected virtual int QuadCount => 1;
+
+        // QuadCount quads over the rect (bottom left, top left, top right, bottom right; a Text has
+        // one a visible character) in the graphic's colour, handed to each mesh effect on the object.
+        internal static void RebuildDirty()
+        {
+            foreach (Graphic g in FindObjectsOfType<Graphic>())
+            {
+                if (!g.verticesDirty || !g.isActiveAndEnabled || g.rectTransform == null) continue;
+                g.verticesDirty = false;
+                Rect r = g.rectTransform.rect;
+                var vh = new VertexHelper();
+                for (int q = 0; q < g.QuadCount; q++)
+                    foreach (Vector2 p in new[] { new Vector2(r.xMin, r.yMin), new Vector2(r.xMin, r.yMax), new Vector2(r.xMax, r.yMax), new Vector2(r.xMax, r.yMin) })
+                        vh.AddVert(new UIVertex { position = p, color = g.color });
+                foreach (BaseMeshEffect effect in g.GetComponents<BaseMeshEffect>()) effect.ModifyMesh(vh);
+                g.mesh = vh;
+            }
+        }
     }
 
     public class Image : Graphic
@@ -35,6 +57,7 @@ namespace UnityEngine.UI
     {
         private string textValue = "";
         public string text { get => textValue; set { textValue = value ?? ""; SetVerticesDirty(); } }
+        private protected override int QuadCount => textValue.Count(c => !char.IsWhiteSpace(c));
         public int fontSize { get; set; } = 14;
         public float preferredWidth => TextLayout.Width(TextLayout.Lay(textValue, fontSize, 0f, out _));
         public float preferredHeight => TextLayout.Height(TextLayout.Lay(textValue, fontSize, rectTransform != null ? rectTransform.rect.width : 0f, out _), fontSize);

@@ -29,6 +29,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // The run ends as play mode does: every object gets OnDisable and OnDestroy, so no
+            // script stays subscribed to a static event into the next run.
+            foreach (GameObject go in objects.ToArray()) if (!go.destroyed && go.transform.parentRef == null) DestroyNow(go);
             foreach (GameObject go in objects) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
             objects.Clear(); coroutines.Clear(); pendingStart.Clear(); destroyQueue.Clear(); deferred.Clear();
             assetDepth = deferDepth = 0;
@@ -97,24 +100,31 @@ namespace UnityEngine
             Call(c, "OnDisable", null);
         }
 
-        /// <summary>Brings an object and its children in line with their active state.</summary>
+        /// <summary>Brings an object and its children in line with their active state. Objects that
+        /// become active all get Awake before any of them gets OnEnable (a menu's OnEnable reads
+        /// what its child buttons set up in Awake).</summary>
         internal static void Activate(GameObject root)
         {
             if (deferDepth > 0 || root.isAsset || root.destroyed) return;
+            var activated = new List<GameObject>();
             foreach (Transform t in root.transform.SelfAndDescendants())
             {
                 GameObject go = t.gameObject;
                 bool active = go.activeInHierarchy;
                 if (active == go.activeState) continue;
                 go.activeState = active;
+                if (active) activated.Add(go);
                 foreach (Component c in go.components.ToArray())
                 {
                     if (c.destroyed || !go.activeInHierarchy != !active) continue;
-                    if (active) Awaken(c);
-                    else Disable(c);
+                    if (!active) Disable(c);
+                    else if (!c.awoken) { c.awoken = true; Call(c, "Awake", null); if (!c.destroyed) pendingStart.Add(c); }
                 }
                 if (!active) StopCoroutinesOf(go);
             }
+            foreach (GameObject go in activated)
+                foreach (Component c in go.components.ToArray())
+                    if (!c.destroyed && go.activeInHierarchy) Awaken(c);
         }
 
         internal static void UpdateEnabled(Behaviour b)
@@ -271,6 +281,7 @@ namespace UnityEngine
             Broadcast("Update");
             Resume(Phase.Update);
             Broadcast("LateUpdate");
+            UI.Graphic.RebuildDirty();
             Broadcast("OnGUI");
             Resume(Phase.EndOfFrame);
             foreach (var entry in destroyQueue.ToArray())

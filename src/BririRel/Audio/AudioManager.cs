@@ -159,7 +159,7 @@ namespace BririRel.Audio {
 			}
 
 			switch (currentScene) {
-				case "MainHall":
+				case "Mainhall":
 					// The wet stamp pad overrides the light switch and picks the ghost variant.
 					if (GameState.Instance.GetFlagValue("ia/mh_light_switch/active") && !GameState.Instance.GetFlagValue("itm/stamp_pad/wet")) {
 						newMusic = "bgm_maintheme";

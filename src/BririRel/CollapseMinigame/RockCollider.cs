@@ -37,7 +37,7 @@ namespace BririRel.CollapseMinigame
             rockParent = transform.parent.GetComponent<Rock>();
         }
 
-        void OnEnabled()
+        void OnEnable()
         {
             dustTrailParticleSystem.Play();
 
@@ -69,6 +69,8 @@ namespace BririRel.CollapseMinigame
             Health health = other.gameObject.GetComponent<Health>();
 
             bool hitPlayer = health != null;
+            // Taken before the hit refreshes invincibility below: a hit that counts is direct.
+            bool directHit = hitPlayer && !health.Invincible;
             
             if (hitPlayer) {
                 // Health decides itself whether the hit counts; the Invincible check below then
@@ -84,7 +86,7 @@ namespace BririRel.CollapseMinigame
                 health.SetInvincibleForDuration(1);
             }
 
-            OnRockCollide?.Invoke(transform.position, hitPlayer && !health.Invincible);
+            OnRockCollide?.Invoke(transform.position, directHit);
 
             // A rock that hits the player fades faster, in 0.1 s against 0.6 s, so it does not sit
             // on top of the player.

@@ -54,7 +54,7 @@ namespace BririRel.DialogSystem {
             }
         }
 
-        public void ChangeColor(Color color, DialogSection sections = DialogSection.None) {
+        public void ChangeColor(Color color, DialogSection sections = DialogSection.Dialog) {
             if (sections.HasFlag(DialogSection.SpeakerPanel)) {
                 SpeakerPanel.SetBorderColor(color);
                 SpeakerPanel.SetTextColor(color);

@@ -25,7 +25,6 @@ namespace BririRel.HUD
         FreeRoam = SkillList | ItemList | CollectibleList | Menu,
         DogNavigation = Take | Interact | ItemList | CollectibleList | Menu,
         Collectible = Take | SkillList | ItemList | CollectibleList | Menu,
-        CollapseMinigame = Menu,
         InSkillList = Take | Interact | SkillList | ItemList | CollectibleList | Menu,
         InItemList = Look | Take | Interact | SkillList | ItemList | CollectibleList | Menu,
         /// <summary>

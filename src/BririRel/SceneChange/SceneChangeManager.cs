@@ -267,16 +267,16 @@ namespace BririRel.SceneChange
                     {
                         inputStateManager.State = InputState.Dialog;
                     }
-                    interactionManager.ContinueInteraction();
+                    interactionManager.ContinueInteraction(false);
                 }
             }
             else
             {
                 // On death the player goes back to the "Default" spawn of the scene restored from
                 // the temporary autosave.
-                CurrentSpawnPointName = "Default";
                 returningFromDialogBattle = false;
                 GameState.Instance.LoadTemporaryAutoSave();
+                CurrentSpawnPointName = "Default";
                 yield return new WaitForSeconds(0.1f);
                 yield return LoadSceneAdditiveToPlayer(GameState.Instance.CurrentScene);
 

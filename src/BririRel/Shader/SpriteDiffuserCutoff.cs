@@ -59,6 +59,7 @@ namespace BririRel.Shader{
             materialProperties.SetTexture(emissionId, Emission != null ? Emission.texture : Texture2D.blackTexture);
             materialProperties.SetColor(emssionColorId, EmissionColor);
             materialProperties.SetFloat(emissionBrightnessId, EmissionBrightness);
+            materialProperties.SetFloat(alphaClipThresholdId, AlphaClipThreshold);
             Renderer.SetPropertyBlock(materialProperties);
         }
     }

@@ -38,7 +38,7 @@ namespace BririRel.SkillSystem
             // learned.
             for (var i = 0; i < skillEntries.Count; i++)
             {
-                var listDisplay = listObjects[i].GetComponentInChildren<TextMeshProUGUI>();
+                var listDisplay = listObjects[i].GetComponentInChildren<TextMeshProUGUI>(true);
                 listDisplay.SetText(skillEntries[i].DisplayName);
                 // Only learned environmental skills are selectable. The tag marks the others for
                 // the selection marker.

@@ -65,7 +65,7 @@ namespace BririRel.State
 
     public class ItemStateManager : ChangeableStateManager
     {
-        private int collectedItems;
+        [fsProperty] private int collectedItems;
 
         public ItemStateManager()
         {

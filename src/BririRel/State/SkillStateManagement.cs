@@ -73,7 +73,7 @@ namespace BririRel.State
 
     public class SkillStateManager : ChangeableStateManager
     {
-        private int learnedSkills;
+        [fsProperty] private int learnedSkills;
 
         /// <summary>
         /// Must be called before any lookup. Unlike items, the skills are not set up in the
