@@ -17,6 +17,7 @@ namespace Game.Tests
         {
             StandIn.Reset();
             StandIn.SetDataFolders(DataFolder);
+            UnityEngine.Random.InitState(1);
         }
 
         public virtual void Dispose()
