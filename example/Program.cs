@@ -17,6 +17,8 @@ namespace Example
         {
             int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
             BootScene.Register();
+            SceneManager.sceneLoaded += (scene, mode) =>
+                Debug.Log($"Scene '{scene.name}' loaded; music: {BririRel.Singleton<BririRel.Audio.AudioManager>.Instance?.currentSong ?? "none"}");
             SceneManager.LoadScene(BootScene.Name);
             bool inputOpen = true;
             for (int frame = 0; frame < frames && !StandIn.QuitRequested; frame++)
