@@ -446,20 +446,6 @@ namespace UnityEngine
         public override bool keepWaiting => Time.realtimeSinceStartup < until - 1e-5f;
     }
 
-    public class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
@@ -476,28 +462,23 @@ namespace UnityEngine
         internal static bool inFixedStep;
         private static float fixedStep = 0.02f;
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad => time;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float unscaledDeltaTime => FrameStep;
         public static float deltaTime => inFixedStep ? fixedStep : FrameStep * timeScale;
-        public static float smoothDeltaTime => deltaTime;
         public static float fixedDeltaTime { get => fixedStep; set => fixedStep = value; }
-        public static float fixedTime => time;
 
         internal static void BeginFrame()
         {
             frameCount++;
             time += FrameStep * timeScale;
-            unscaledTime += FrameStep;
             realtimeSinceStartup += FrameStep;
         }
 
         internal static void Reset()
         {
-            time = unscaledTime = realtimeSinceStartup = fixedAccumulator = 0;
+            time = realtimeSinceStartup = fixedAccumulator = 0;
             frameCount = 0;
             timeScale = 1;
             fixedStep = 0.02f;
@@ -516,7 +497,6 @@ namespace UnityEngine
         internal static void Reset() { pressed.Clear(); down.Clear(); axes.Clear(); }
 
         public static bool GetButtonDown(string buttonName) => down.Contains(buttonName);
-        public static bool GetButton(string buttonName) => down.Contains(buttonName);
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
         public static float GetAxisRaw(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
         public static void ResetInputAxes() { down.Clear(); axes.Clear(); }

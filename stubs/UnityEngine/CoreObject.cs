@@ -101,7 +101,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => activeSelfValue;
-        public bool isStatic { get; set; }
 
         public bool activeInHierarchy
         {
@@ -170,21 +169,12 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            var list = new List<T>();
-            for (Transform t = transformRef; t != null; t = t.parentRef) list.AddRange(t.gameObjectRef.GetComponents<T>());
-            return list.ToArray();
-        }
-
         /// <summary>Calls the named method on every component of this object, enabled or not (trigger and collision messages).</summary>
         internal void SendMessageToAll(string method, object arg)
         {
             foreach (Component c in components.ToArray())
                 if (!c.destroyed) Engine.Call(c, method, arg);
         }
-
-        public void SendMessage(string method, object value = null) => SendMessageToAll(method, value);
 
         public static GameObject Find(string name)
         {
@@ -227,8 +217,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => gameObjectRef.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObjectRef.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObjectRef.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>() => gameObjectRef.GetComponentsInParent<T>();
-        public void SendMessage(string method, object value = null) => gameObjectRef.SendMessage(method, value);
     }
 
     public class Behaviour : Component
@@ -264,7 +252,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, routine);
         public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

@@ -16,7 +16,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; internal set; }
         public bool isLoaded => SceneManager.loaded.Contains(this);
         public int buildIndex => -1;
-        public int handleValue => handle;
         public bool IsValid() => handle != 0;
         public GameObject[] GetRootGameObjects()
         {
@@ -39,7 +38,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static int sceneCount => loaded.Count;
 
         internal static void Reset()
         {
@@ -56,8 +54,6 @@ namespace UnityEngine.SceneManagement
         internal static Scene SceneByHandle(int handle) => handle == -1 ? dontDestroyScene : loaded.FirstOrDefault(s => s.handle == handle);
 
         public static Scene GetActiveScene() => active;
-        public static bool SetActiveScene(Scene scene) { active = scene; return true; }
-        public static Scene GetSceneAt(int index) => loaded[index];
         public static Scene GetSceneByName(string name) => loaded.FirstOrDefault(s => s.name == name);
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
@@ -130,7 +126,6 @@ namespace UnityEngine
     {
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
         public override string ToString() => text;
     }
 
@@ -144,7 +139,6 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public static Texture2D blackTexture { get; } = new Texture2D(4, 4) { name = "UnityBlack" };
-        public static Texture2D whiteTexture { get; } = new Texture2D(4, 4) { name = "UnityWhite" };
     }
 
     public class Sprite : Object
@@ -227,7 +221,6 @@ namespace UnityEngine
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer }
 
     public static class Application
     {
@@ -240,8 +233,6 @@ namespace UnityEngine
         public static string persistentDataPath { get; internal set; } = DefaultFolder("persistent");
         public static string temporaryCachePath { get; internal set; } = DefaultFolder("cache");
         public static bool isPlaying => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string version => "1.0";
 
         private static string DefaultFolder(string kind)
         {
@@ -287,9 +278,6 @@ namespace UnityEngine
 
         private static void Set(string key, object value) { Values[key] = value; Save(); }
         public static void Save() => System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(Values));
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
@@ -301,8 +289,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
-
         private static void Write(LogType type, object message)
         {
             string text = message?.ToString() ?? "Null";

@@ -66,20 +66,11 @@ namespace UnityEngine
 
         private static float Div(float a, float b) => b == 0 ? 0 : a / b;
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
 
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
         public void Translate(Vector3 translation, Space relativeTo)
             => position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotationValue = localRotationValue * q;
-            else rotation = q * rotation;
-        }
 
         public void LookAt(Transform target) => LookAt(target.position);
         public void LookAt(Vector3 worldPosition)
@@ -94,15 +85,6 @@ namespace UnityEngine
         public Transform GetChild(int index) => childList[index];
         public int GetSiblingIndex() => parentRef != null ? parentRef.childList.IndexOf(this) : 0;
 
-        public void SetSiblingIndex(int index)
-        {
-            if (parentRef == null) return;
-            parentRef.childList.Remove(this);
-            parentRef.childList.Insert(Mathf.Clamp(index, 0, parentRef.childList.Count), this);
-        }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)

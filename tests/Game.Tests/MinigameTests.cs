@@ -63,23 +63,7 @@ namespace Game.Tests
             input.dialogViewController = idle.AddComponent<DialogViewController>();
             StandIn.Set(input.dialogViewController, "DialogPanel", panel);
 
-            var controls = Make<OnScreenControls>("Controls");
-            Type mappingType = typeof(OnScreenControls).GetNestedType("ControlButtonMapping", BindingFlags.NonPublic);
-            ControlKey[] keys = { ControlKey.Look, ControlKey.Take, ControlKey.Interact, ControlKey.SkillList, ControlKey.ItemList, ControlKey.CollectibleList, ControlKey.Menu };
-            var mappings = Array.CreateInstance(mappingType, keys.Length);
-            for (int i = 0; i < keys.Length; i++)
-            {
-                var hint = Make<ControlButton>(keys[i].ToString(), controls.transform);
-                StandIn.Set(hint, "controlImage", Make<Image>("Icon", hint.transform));
-                var text = Make<TextMeshProUGUI>("Text", hint.transform, typeof(RectTransform));
-                StandIn.Set(hint, "controlText", text.GetComponent<RectTransform>());
-                StandIn.Set(hint, "textComponent", text);
-                object mapping = Activator.CreateInstance(mappingType);
-                mappingType.GetField("controlKey").SetValue(mapping, keys[i]);
-                mappingType.GetField("controlButton").SetValue(mapping, hint);
-                mappings.SetValue(mapping, i);
-            }
-            StandIn.Set(controls, "controls", mappings);
+            var controls = HudAudioTests.BuildHud();
             StandIn.Set(input, "onScreenControls", controls);
             return player;
         }

@@ -109,23 +109,7 @@ namespace Game.Tests
                 Transform canvas = UI("Canvas", null, 1920, 1080).AddComponent<Canvas>().transform;
                 new GameObject("EventSystem").AddComponent<EventSystem>();
 
-                var controls = UI("Controls", canvas).AddComponent<OnScreenControls>();
-                Type mapping = typeof(OnScreenControls).GetNestedType("ControlButtonMapping", BindingFlags.NonPublic);
-                ControlKey[] keys = { ControlKey.Look, ControlKey.Take, ControlKey.Interact, ControlKey.SkillList, ControlKey.ItemList, ControlKey.CollectibleList };
-                var map = Array.CreateInstance(mapping, keys.Length);
-                for (int i = 0; i < keys.Length; i++)
-                {
-                    var button = UI(keys[i].ToString(), controls.transform).AddComponent<ControlButton>();
-                    var label = Text<TextMeshProUGUI>(button.transform);
-                    StandIn.Set(button, "controlImage", button.gameObject.AddComponent<Image>());
-                    StandIn.Set(button, "controlText", label.transform);
-                    StandIn.Set(button, "textComponent", label);
-                    object m = Activator.CreateInstance(mapping);
-                    mapping.GetField("controlKey").SetValue(m, keys[i]);
-                    mapping.GetField("controlButton").SetValue(m, button);
-                    map.SetValue(m, i);
-                }
-                StandIn.Set(controls, "controls", map);
+                var controls = HudAudioTests.BuildHud(canvas);
 
                 skills = UI("SkillList", canvas).AddComponent<SkillListManager>();
                 StandIn.Set(skills, "verticalLayoutGroup", UI("Rows", skills.transform).AddComponent<VerticalLayoutGroup>());

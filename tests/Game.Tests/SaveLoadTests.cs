@@ -54,7 +54,7 @@ namespace Game.Tests
             var roomName = Ui<RoomName>("RoomName");
             Ui<TextMeshProUGUI>("Text", roomName.transform);
             StandIn.Set(input, "player", player);
-            StandIn.Set(input, "onScreenControls", Controls());
+            StandIn.Set(input, "onScreenControls", HudAudioTests.BuildHud());
             StandIn.Set(input, "skillList", skills);
             StandIn.Set(input, "inventory", inventory);
             StandIn.Set(input, "roomName", roomName);
@@ -79,29 +79,6 @@ namespace Game.Tests
             }
             StandIn.Set(view, "actorSpeakerImages", portraits);
         };
-
-        /// <summary>The on-screen controls with a button for each single control key.</summary>
-        static OnScreenControls Controls()
-        {
-            var controls = Ui<OnScreenControls>("Controls");
-            var mappingType = typeof(OnScreenControls).GetNestedType("ControlButtonMapping", System.Reflection.BindingFlags.NonPublic);
-            var keys = System.Enum.GetValues<ControlKey>().Where(k => k != 0 && ((int)k & ((int)k - 1)) == 0).Distinct().ToArray();
-            var mappings = System.Array.CreateInstance(mappingType, keys.Length);
-            for (int i = 0; i < keys.Length; i++)
-            {
-                var button = Ui<ControlButton>(keys[i] + "Button", controls.transform);
-                var text = Ui<TextMeshProUGUI>("Text", button.transform);
-                StandIn.Set(button, "controlImage", button.gameObject.AddComponent<Image>());
-                StandIn.Set(button, "controlText", text.GetComponent<RectTransform>());
-                StandIn.Set(button, "textComponent", text);
-                object mapping = System.Activator.CreateInstance(mappingType);
-                StandIn.Set(mapping, "controlKey", keys[i]);
-                StandIn.Set(mapping, "controlButton", button);
-                mappings.SetValue(mapping, i);
-            }
-            StandIn.Set(controls, "controls", mappings);
-            return controls;
-        }
 
         /// <summary>A level: a floor, a "Respawn"-tagged SpawnPointManager with named children at x; the office has a door to the hallway.</summary>
         static void Level(string name, params (string spawn, float x)[] spawns) => StandIn.SceneBuilders[name] = () =>
