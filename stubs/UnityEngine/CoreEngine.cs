@@ -240,14 +240,13 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
         }
 
+        /// <summary>Calls a message on the behaviours that run when the pass begins; one enabled or
+        /// activated during the pass joins from the next pass on.</summary>
         private static void Broadcast(string message)
         {
-            foreach (GameObject go in objects.ToArray())
-            {
-                if (go.destroyed || !go.activeInHierarchy) continue;
-                foreach (Component c in go.components.ToArray())
-                    if (!c.destroyed && c.started && IsEnabled(c)) Call(c, message, null);
-            }
+            bool Runs(Component c) => !c.destroyed && c.started && IsEnabled(c) && c.gameObject.activeInHierarchy;
+            foreach (Component c in objects.ToArray().SelectMany(go => go.components).Where(Runs).ToArray())
+                if (Runs(c)) Call(c, message, null);
         }
 
         private static void RunStarts()

@@ -80,7 +80,23 @@ namespace Game.Tests
 
             Press("Submit");
             Assert.Equal(InputState.Player, ui.Input.State);
+
+            // Talked to again: the press that turns the page to the menu picks nothing.
+            Run("clerk", ActionType.Interact);
+            Press("Submit");
+            Assert.True(ui.Choices.activeSelf);
+            for (int step = 0; step < 2; step++)
+            {
+                StandIn.SetAxis("Vertical", -1);
+                StandIn.Step();
+                StandIn.SetAxis("Vertical", 0);
+                StandIn.Step(10);
+            }
+            Press("Submit");
+            Assert.Equal("I need a form, please.", ui.Text.text);
+            Assert.Equal(1, state.GetCounterValue("ia/clerk/asked"));
         }
+
         [Fact]
         public void Requirements_pick_the_branch_and_jumps_go_within_and_across_interactions()
         {
