@@ -29,6 +29,7 @@ public class ShortcutMenu : BririRel.Menu.Menu {
     public void ConfirmDecisions() {
         if (!blockingInput) {
             MenuFunctions.ShortcutNewGame("ClerkTwinOffice", "Entrance", ApplyDecisions, true);
+            blockingInput = true;
         }
     }
 

@@ -175,6 +175,9 @@ namespace Game.Tests
             Choose(1); // a new stage starts with its intro, not its retry phrase
             Assert.Equal(new[] { "empathy_x" }, ChoicesAfterRound());
             Assert.Equal("tester_btl/b/t/introPhrase/0", Shown());
+            Choose(1); // the marker passes over the hidden second entry
+            ChoicesAfterRound();
+            Assert.Equal("tester_btl/b/t/retryPhrase/0", Shown());
         }
 
         [Fact]
@@ -194,6 +197,7 @@ namespace Game.Tests
             Assert.True(StandIn.RunUntil(() => GameObject.Find("Player") != null, 600));
             StandIn.Step();
             Assert.Equal(LeftAt, GameObject.Find("Player").transform.position);
+            Assert.True(StandIn.RunUntil(() => InputStateManager.Instance.State == InputState.Player, 300)); // no talk goes on after it
 
             scenes.EnterDialogBattle("tester", "b");
             ChoicesAfterRound();
@@ -217,7 +221,7 @@ namespace Game.Tests
                 { ""type"": ""Random1"", ""directionShift"": 2 }, { ""type"": ""Random2"", ""directionShift"": 3 } ]");
             var clockwise = new[] { Direction.Up, Direction.Right, Direction.Down, Direction.Left };
             var references = new HashSet<Direction>();
-            for (int seed = 0; seed < 20; seed++)
+            for (int seed = 0; seed < 200; seed++)
             {
                 Random.InitState(seed);
                 var steps = new PatternEnumerator(pattern, new ObjectPool[4]);

@@ -136,7 +136,7 @@ namespace Game.Tests
 
         #region Camera
 
-        private static (CharacterController player, CameraController camera) CameraScene(int mode = 0)
+        private static (CharacterController player, CameraController camera) CameraScene(int mode = 0, float roomWidth = 40)
         {
             CharacterController player = null;
             CameraController camera = null;
@@ -144,7 +144,7 @@ namespace Game.Tests
             {
                 player = Make<CharacterController>("Player");
                 player.tag = "Player";
-                camera = CameraObjects(Vector3.zero);
+                camera = CameraObjects(Vector3.zero, roomWidth);
                 StandIn.Set(camera, "mode", Enum.ToObject(StandIn.Get(camera, "mode").GetType(), mode));
             });
             StandIn.Step();
@@ -167,10 +167,12 @@ namespace Game.Tests
             Assert.Equal(xMax, camera.transform.position.x, 2);
         }
 
-        [Fact]
-        public void Camera_in_ShowRoomCenter_mode_looks_at_the_room_centre_and_stays()
+        [Theory]
+        [InlineData(40)]
+        [InlineData(10)] // narrower than the view
+        public void Camera_in_ShowRoomCenter_mode_looks_at_the_room_centre_and_stays(float roomWidth)
         {
-            var (player, camera) = CameraScene(mode: 1);
+            var (player, camera) = CameraScene(mode: 1, roomWidth);
             var expected = new Vector3(0, -0.5f + 20, -20);
             Assert.True(Vector3.Distance(expected, camera.transform.position) < 1e-3f);
 

@@ -354,6 +354,9 @@ namespace Game.Tests
             Assert.Equal(new[] { "notes.txt" }, new DirectoryInfo(DataFolder).GetFiles("*.*").Select(f => f.Name).Where(n => n != "PlayerPrefs.json").ToArray());
             Assert.False(deleteSave.interactable);
 
+            settings.ShowPersistentData();
+            Assert.Contains("OpenURL: file://" + Application.persistentDataPath, log);
+
             Click(Btn("Back"), settings.Close);
             Assert.False(settings.gameObject.activeSelf);
             Assert.False(load.interactable);
@@ -564,8 +567,11 @@ namespace Game.Tests
             Choose(0, 1);
             Choose(1, 0);
             Click(confirm, shortcutMenu.ConfirmDecisions);
+            StandIn.Step(2);
+            Click(confirm, shortcutMenu.ConfirmDecisions); // a second press starts no second game
 
             Assert.True(StandIn.RunUntil(() => context != null && context.State == InputState.Player, 300));
+            Assert.Single(Object.FindObjectsOfType<BririRel.Environment.SpawnPointManager>());
             var state = GameState.Instance;
             Assert.Equal("ClerkTwinOffice", state.CurrentScene);
             Assert.Equal("Entrance", state.LastSceneChangeTrigger);

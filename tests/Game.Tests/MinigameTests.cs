@@ -69,14 +69,14 @@ namespace Game.Tests
         }
 
         /// <summary>A rig with ShakeCamera holding the main camera, which follows the player inside a 40 x 20 room.</summary>
-        internal static CameraController CameraObjects(Vector3 roomCenter)
+        internal static CameraController CameraObjects(Vector3 roomCenter, float roomWidth = 40)
         {
             var rig = Make<ShakeCamera>("CameraRig");
             var camera = Make<CameraController>("Main Camera", rig.transform, typeof(UnityEngine.Camera));
             camera.tag = "MainCamera";
             camera.transform.eulerAngles = new Vector3(45, 0, 0);
             camera.roomRoot = Make<RendererBounds>("Room");
-            Make<MeshCollider>("Floor", camera.roomRoot.transform).StandInMeshBounds = new Bounds(roomCenter, new Vector3(40, 1, 20));
+            Make<MeshCollider>("Floor", camera.roomRoot.transform).StandInMeshBounds = new Bounds(roomCenter, new Vector3(roomWidth, 1, 20));
             return camera;
         }
 
@@ -259,7 +259,7 @@ namespace Game.Tests
             return dog;
         }
 
-        /// <summary>Cell (x, y) of the 5 x 5 grid laid between (0, 0, 10) and (10, 0, 0): two units a cell, row 0 at the back.</summary>
+        /// <summary>Cell (x, y) of the grid of 5 columns and 6 rows laid between (0, 0, 10) and (10, 0, -2): two units a cell, row 0 at the back.</summary>
         private static Vector3 Cell(int x, int y) => new Vector3(1 + 2 * x, 0, 9 - 2 * y);
 
         private static readonly Vector3 FloorButton = new Vector3(1, 0, 14);
@@ -280,8 +280,9 @@ namespace Game.Tests
                 Ground(0);
 
                 var data = ScriptableObject.CreateInstance<GridData>();
-                data.numberOfRows = data.numberOfColumns = 5;
-                data.obstacleData = Enumerable.Repeat(GridFieldType.E, 25).ToList();
+                data.numberOfColumns = 5;
+                data.numberOfRows = 6;
+                data.obstacleData = Enumerable.Repeat(GridFieldType.E, 30).ToList();
                 data.obstacleData[1 * 5 + 2] = GridFieldType.Obstacle;
                 data.obstacleData[1 * 5 + 3] = GridFieldType.Pull;
                 data.obstacleData[2 * 5 + 3] = GridFieldType.Pulled;
@@ -295,7 +296,7 @@ namespace Game.Tests
                 var grid = Make<DogGrid>("Grid", minigame.transform);
                 StandIn.Set(grid, "grid", data);
                 StandIn.Set(grid, "upperLeft", Marker("UpperLeft", new Vector3(0, 0, 10)));
-                StandIn.Set(grid, "downRight", Marker("DownRight", new Vector3(10, 0, 0)));
+                StandIn.Set(grid, "downRight", Marker("DownRight", new Vector3(10, 0, -2)));
                 StandIn.Set(grid, "obstacles", new[] { StandIn.Prefab("Crate") });
                 StandIn.Set(grid, "returnObject", StandIn.Prefab("Spring"));
                 StandIn.Set(grid, "pullObject", StandIn.Prefab("Bone"));
@@ -360,7 +361,7 @@ namespace Game.Tests
             Move(game, Direction.Right, Cell(2, 4));
             Move(game, Direction.Up, Cell(2, 2));
             Move(game, Direction.Right, Cell(3, 1));
-            Move(game, Direction.Down, Cell(3, 4));
+            Move(game, Direction.Down, Cell(3, 5));
             Move(game, Direction.Up, Cell(3, 1));
         }
 

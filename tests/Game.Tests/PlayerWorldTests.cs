@@ -299,6 +299,15 @@ namespace Game.Tests
             Assert.Null(GameState.Instance.GetStringValue("tmp/using_item"));
             Assert.Equal(InputState.Player, input.State);
             Assert.False(inventory.GetComponentInChildren<VerticalLayoutGroup>(true).gameObject.activeInHierarchy);
+
+            // Every item used up: Submit on the emptied list closes it.
+            Define("itm/tape/used", true);
+            Define("itm/coins/used", true);
+            StandIn.Press("OpenItemList");
+            StandIn.Step(2);
+            StandIn.Press("Submit");
+            StandIn.Step();
+            Assert.Equal(InputState.Player, input.State);
         }
 
         [Fact]
@@ -514,6 +523,29 @@ namespace Game.Tests
             applicator.Execute();
             Assert.Equal(0, GameState.Instance.GetCounterValue("ia/pw_chair1/height"));
             Assert.Equal(3, GameState.Instance.GetCounterValue("ia/pw_chair2/height"));
+        }
+
+        [Fact]
+        public void Value_conditions_pass_over_a_value_not_set_yet_and_the_Switcher_reacts_once_it_is_set()
+        {
+            GameObject home = StandIn.Prefab("Home");
+            Switcher goal = null;
+            ValueApplicator applicator = null;
+            StandIn.Build(() =>
+            {
+                goal = new GameObject("Goal").AddComponent<Switcher>();
+                goal.dataList = new[] { new SwitcherData { key = "ia/pw/goal", variableType = VariableTypes.Value, value = "home", toInstantiate = home } };
+                applicator = new GameObject("Doors").AddComponent<ValueApplicator>();
+                foreach (string id in new[] { "pw_door1", "pw_door2" }) Thing(id, Vector3.zero).transform.SetParent(applicator.transform);
+                StandIn.Set(applicator, "condition", new StateData { key = "state", variableType = VariableTypes.Value, value = "open" });
+                StandIn.Set(applicator, "valueToSet", new StateData { key = "seen", variableType = VariableTypes.Flag, flagValue = true });
+            });
+            GameState.Instance.SetStringValue("ia/pw_door2/state", "open");
+            applicator.Execute();
+            Assert.Equal((false, true), (Flag("ia/pw_door1/seen"), Flag("ia/pw_door2/seen")));
+
+            GameState.Instance.ExecuteDefines(new Definitions { valueDefinition = new Dictionary<string, string> { ["ia/pw/goal"] = "home" } });
+            Assert.StartsWith("Home", goal.transform.GetChild(0).name);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using BririRel.Interactable;
 using BririRel.Serialization;
 using FullSerializer;
 using UnityEngine;
@@ -18,6 +20,8 @@ namespace Game.Tests
             StandIn.Reset();
             StandIn.SetDataFolders(DataFolder);
             UnityEngine.Random.InitState(1);
+            // The interaction manager outlives scenes; a run of the game starts with none open.
+            typeof(InteractionManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         public virtual void Dispose()

@@ -161,7 +161,7 @@ namespace BririRel.Camera {
             // set.
             if (bounds.extents.x < screenWidthExtents) {
                 horizontalStatic = true;
-                transform.position = new Vector3(bounds.center.x, transform.position.y, bounds.center.z);
+                transform.position = new Vector3(bounds.center.x, transform.position.y, transform.position.z);
             } else {
                 xMin = -(bounds.size.x / 2) + bounds.center.x + screenWidthExtents;
                 xMax = bounds.size.x / 2 + bounds.center.x - screenWidthExtents;

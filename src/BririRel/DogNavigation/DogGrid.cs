@@ -126,11 +126,9 @@ namespace BririRel.DogNavigation
 
             this.fieldSize = this.CalculateBoxSize();
             this.coordinates = this.GetPositionsDictionary(this.fieldSize);
-            // x counts up to numberOfRows while the index uses numberOfColumns, so this walks
-            // every cell only when the grid is square.
-            for (var x = 0; x < this.Grid.numberOfRows; x++)
+            for (var x = 0; x < this.Grid.numberOfColumns; x++)
             {
-                for (var y = 0; y < this.Grid.numberOfColumns; y++)
+                for (var y = 0; y < this.Grid.numberOfRows; y++)
                 {
                     var field = this.Grid.obstacleData[y * this.Grid.numberOfColumns + x];
                     var position = this.coordinates[new Vector2Int(x, y)];
@@ -164,13 +162,12 @@ namespace BririRel.DogNavigation
         private Dictionary<Vector2Int, Vector3> GetPositionsDictionary(float boxSize)
         {
             var dictionary = new Dictionary<Vector2Int, Vector3>();
-            // Both loops use numberOfColumns, so the map covers a square of cells. Cell (i, j)
-            // lies i cells right of and j cells below upperLeft; with size 2 and upperLeft at x =
-            // 0, cell 1 has x = 3.
+            // Cell (i, j) lies i cells right of and j cells below upperLeft; with size 2 and
+            // upperLeft at x = 0, cell 1 has x = 3.
             for (var i = 0; i < this.Grid.numberOfColumns; i++)
             {
                 float initialXPosition = this.upperLeft.position.x + boxSize / 2 + i * boxSize;
-                for (var j = 0; j < this.Grid.numberOfColumns; j++)
+                for (var j = 0; j < this.Grid.numberOfRows; j++)
                 {
                     float initialZPosition = this.upperLeft.position.z - boxSize / 2 - j * boxSize;
                     dictionary.Add(new Vector2Int(i, j),

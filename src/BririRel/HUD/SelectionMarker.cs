@@ -9,8 +9,8 @@ using UI = UnityEngine.UI;
 
 namespace BririRel.HUD {
     /// <summary>
-    /// Moves a marker over the children of a vertical layout, skipping children tagged
-    /// NotSelectable and wrapping at both ends.
+    /// Moves a marker over the children of a vertical layout, skipping inactive children and
+    /// those tagged NotSelectable, and wrapping at both ends.
     /// </summary>
     public class SelectionMarker : MonoBehaviour {
         #region Variables
@@ -135,7 +135,7 @@ namespace BririRel.HUD {
             }
 
             var child = AssociatedList.transform.GetChild(listPosition).gameObject;
-            if (child.CompareTag("NotSelectable")) {
+            if (child.CompareTag("NotSelectable") || !child.activeSelf) {
                 // Skips in the current moving direction. Direction 0, as set by a jump, searches
                 // forward.
                 var newPosition = listPosition + (MovingDirection >= 0 ? 1 : -1);

@@ -41,8 +41,7 @@ namespace BririRel.Interactable
                     return GameState.Instance.GetCounterValue(key) == condition.counterValue;
 
                 case VariableTypes.Value:
-                    // Throws if the stored string is null.
-                    return GameState.Instance.GetStringValue(key).Equals(condition.value);
+                    return string.Equals(GameState.Instance.GetStringValue(key), condition.value);
 
                 default:
                     Debug.LogWarning($"ValueApplicator couldn't check condition '{key}' because no VariableType was given.");

@@ -119,7 +119,7 @@ namespace BririRel.Inventory
         public void SelectItemAtIndex(int index)
         {
             // Negative index means cancel: control returns to the player and the list closes.
-            if (index >= 0)
+            if (index >= 0 && index < itemEntries.Count)
             {
                 inputManager.TryToUseItem(itemEntries[index]);
             }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System.Diagnostics;
 using BririRel.Achievements;
 using BririRel.DialogSystem;
 using BririRel.HUD;
@@ -82,7 +81,7 @@ namespace BririRel.Menu
         {
             var url = FileProvider.GetPathToLocation(LoadType.PersistentData);
             // Opens the save folder in the system file browser.
-            Process.Start($"file://{url}");
+            Application.OpenURL($"file://{url}");
         }
 
         void UpdateInputToggle()

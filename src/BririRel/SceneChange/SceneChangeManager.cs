@@ -260,14 +260,19 @@ namespace BririRel.SceneChange
                 }
 
                 InteractionManager interactionManager = InteractionManager.Instance;
+                InputStateManager inputStateManager = GameObject.Find("InputStateManager")?.GetComponent<InputStateManager>();
                 if (interactionManager.ActiveInteraction)
                 {
-                    InputStateManager inputStateManager = GameObject.Find("InputStateManager")?.GetComponent<InputStateManager>();
                     if (inputStateManager != null)
                     {
                         inputStateManager.State = InputState.Dialog;
                     }
                     interactionManager.ContinueInteraction(false);
+                }
+                else if (inputStateManager != null)
+                {
+                    // A battle that ended its talk gives control back to the player.
+                    inputStateManager.State = InputState.Player;
                 }
             }
             else

@@ -67,7 +67,7 @@ namespace BririRel.SwitcherSystem
                 {
                     valueList.Add(switcherData);
                     // A string entry compares exactly and is case sensitive.
-                    if (noEntryFound && GameState.Instance.GetStringValue(switcherData.key).Equals(switcherData.value))
+                    if (noEntryFound && string.Equals(GameState.Instance.GetStringValue(switcherData.key), switcherData.value))
                     {
                         noEntryFound = false;
                         SwitchObject(switcherData.toInstantiate, false);
