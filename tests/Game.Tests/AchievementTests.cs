@@ -56,7 +56,7 @@ namespace Game.Tests
             Assert.Contains("Steam not available", log);
             Assert.True(steam == null);
             Assert.True(SteamHandler.Instance == null);
-            InteractableEventManager.Invoke("Achievement/first_question");
+            Assert.Null(Record.Exception(() => InteractableEventManager.Invoke("Achievement/first_question")));
         }
     }
 }

@@ -7,7 +7,6 @@ using BririRel.DialogSystem;
 using BririRel.Environment;
 using BririRel.HUD;
 using BririRel.Interactable;
-using BririRel.MainCharacter;
 using BririRel.SceneChange;
 using BririRel.Serialization.Schema;
 using BririRel.SkillSystem;
@@ -25,7 +24,7 @@ namespace Game.Tests
     public class BattleTests : TestGame
     {
         private const string Level = "BattleLevel";
-        private static readonly Vector3 DefaultSpawn = new Vector3(-4, 0, 0), Entrance = new Vector3(2, 0, 0), LeftAt = new Vector3(3, 0, 1);
+        private static readonly Vector3 DefaultSpawn = new Vector3(-4, 1, 0), Entrance = new Vector3(2, 1, 0), LeftAt = new Vector3(3, 1, 1);
 
         [Fact]
         public void Battle_from_the_clerk_entry_won_returns_to_the_spot_and_the_interaction_goes_on()
@@ -288,7 +287,7 @@ namespace Game.Tests
             BootTests.Boot();
             Random.InitState(7);
             GameState.CreateNew().ExecuteDefines(Parse<Definitions>(@"{ ""#skl/empathy/learned"": true, ""#skl/charm/learned"": true }"));
-            StandIn.SceneBuilders["Player"] = PlayerScene;
+            StandIn.SceneBuilders["Player"] = () => MinigameTests.PlayerObjects(Vector3.zero, dialog: true);
             StandIn.SceneBuilders[Level] = LevelScene;
             StandIn.SceneBuilders["Dialog Battle"] = () => BattleScene(battleDuration);
             RegisterProjectiles();
@@ -362,15 +361,9 @@ namespace Game.Tests
 
         private static TextMeshProUGUI EntryPrefab() => StandIn.Prefab("Entry", go => go.AddComponent<TextMeshProUGUI>(), typeof(RectTransform)).GetComponent<TextMeshProUGUI>();
 
-        private static void PlayerScene()
-        {
-            Go("Player", null, typeof(CharacterController), typeof(Animator)).AddComponent<Player>().tag = "Player";
-            Go("InputStateManager").AddComponent<InputStateManager>();
-            DialogCanvas<DialogChoiceSystem, DialogActorSpeakerImage>(c => { c.padding = new RectOffset(); c.entryPrefab = EntryPrefab(); });
-        }
-
         private static void LevelScene()
         {
+            MinigameTests.Ground();
             var points = Go("SpawnPoints");
             points.tag = "Respawn";
             points.AddComponent<SpawnPointManager>();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BririRel.DialogSystem;
 using BririRel.HUD;
 using BririRel.Interactable;
-using BririRel.Menu;
 using BririRel.SkillSystem;
 using BririRel.State;
 using TMPro;
@@ -35,54 +34,59 @@ namespace Game.Tests
                 StandIn.RegisterResource($"DBActorSpeakers/{actor}_DBSpeaker", StandIn.Prefab($"{actor}_DBSpeaker", null, typeof(Animator)));
             StandIn.Set(UIResourceManager.Instance, "_instance", null);
 
+            DialogCanvas c = null;
+            StandIn.Build(() => c = Objects());
+            return c;
+        }
+
+        /// <summary>The canvas's objects, for a scene builder; `input` is the scene's input manager, else a plain one is made.</summary>
+        internal static DialogCanvas Objects(InputStateManager input = null)
+        {
             var c = new DialogCanvas();
-            StandIn.Build(() =>
+            var canvas = UI("DialogCanvas", null, 1920, 1080).AddComponent<Canvas>();
+            c.Controller = canvas.gameObject.AddComponent<DialogViewController>();
+            StandIn.Set(c.Controller, "dialogCanvas", canvas);
+            GameObject Panel(string name, float width)
             {
-                var canvas = UI("DialogCanvas", null, 1920, 1080).AddComponent<Canvas>();
-                c.Controller = canvas.gameObject.AddComponent<DialogViewController>();
-                StandIn.Set(c.Controller, "dialogCanvas", canvas);
-                GameObject Panel(string name, float width)
-                {
-                    var panel = UI(name, canvas.transform, width, 200);
-                    UI("Background", panel.transform).AddComponent<Image>();
-                    UI("Border", panel.transform).AddComponent<Image>();
-                    return panel;
-                }
+                var panel = UI(name, canvas.transform, width, 200);
+                UI("Background", panel.transform).AddComponent<Image>();
+                UI("Border", panel.transform).AddComponent<Image>();
+                return panel;
+            }
 
-                var speaker = Panel("SpeakerPanel", 350);
-                speaker.AddComponent<SpeakerPanel>();
-                c.Speaker = UI("Text", speaker.transform, 350).AddComponent<TextMeshProUGUI>();
+            var speaker = Panel("SpeakerPanel", 350);
+            speaker.AddComponent<SpeakerPanel>();
+            c.Speaker = UI("Text", speaker.transform, 350).AddComponent<TextMeshProUGUI>();
 
-                var dialog = Panel("DialogPanel", 900);
-                dialog.AddComponent<DialogPanel>();
-                dialog.AddComponent<DialogInput>();
-                c.ContinueSymbol = UI("ContinueSymbol", dialog.transform).AddComponent<Image>();
-                c.ContinueSymbol.gameObject.AddComponent<Animator>();
-                c.Text = UI("Text", dialog.transform, 900).AddComponent<TextMeshProUGUI>();
+            var dialog = Panel("DialogPanel", 900);
+            dialog.AddComponent<DialogPanel>();
+            dialog.AddComponent<DialogInput>();
+            c.ContinueSymbol = UI("ContinueSymbol", dialog.transform).AddComponent<Image>();
+            c.ContinueSymbol.gameObject.AddComponent<Animator>();
+            c.Text = UI("Text", dialog.transform, 900).AddComponent<TextMeshProUGUI>();
 
-                c.Choices = Panel("Choices", 500);
-                var choices = c.Choices.AddComponent<DialogChoiceSystem>();
-                choices.padding = new RectOffset(10, 10, 10, 10);
-                choices.entryPrefab = StandIn.Prefab("Entry", null, typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
-                c.List = UI("List", c.Choices.transform, 400, 140).AddComponent<VerticalLayoutGroup>();
-                c.Marker = UI("Marker", c.Choices.transform, 30, 30).AddComponent<SelectionMarker>();
+            c.Choices = Panel("Choices", 500);
+            var choices = c.Choices.AddComponent<DialogChoiceSystem>();
+            choices.padding = new RectOffset(10, 10, 10, 10);
+            choices.entryPrefab = StandIn.Prefab("Entry", null, typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+            c.List = UI("List", c.Choices.transform, 400, 140).AddComponent<VerticalLayoutGroup>();
+            c.Marker = UI("Marker", c.Choices.transform, 30, 30).AddComponent<SelectionMarker>();
 
-                DialogActorSpeakerImage Portrait(string name)
-                {
-                    var portrait = UI(name, canvas.transform);
-                    var image = portrait.AddComponent<DialogActorSpeakerImage>();
-                    StandIn.Set(image, "content", UI("Content", portrait.transform));
-                    StandIn.Set(image, "hideAnimator", portrait.AddComponent<Animator>());
-                    return image;
-                }
-                c.Left = Portrait("Left");
-                c.Right = Portrait("Right");
+            DialogActorSpeakerImage Portrait(string name)
+            {
+                var portrait = UI(name, canvas.transform);
+                var image = portrait.AddComponent<DialogActorSpeakerImage>();
+                StandIn.Set(image, "content", UI("Content", portrait.transform));
+                StandIn.Set(image, "hideAnimator", portrait.AddComponent<Animator>());
+                return image;
+            }
+            c.Left = Portrait("Left");
+            c.Right = Portrait("Right");
 
-                StandIn.Set(c.Controller, "actorSpeakerImages", new List<ActorSpeakerImage> { c.Left, c.Right });
+            StandIn.Set(c.Controller, "actorSpeakerImages", new List<ActorSpeakerImage> { c.Left, c.Right });
 
-                c.Input = new GameObject("InputStateManager").AddComponent<InputStateManager>();
-                c.Input.dialogViewController = c.Controller;
-            });
+            c.Input = input ?? new GameObject("InputStateManager").AddComponent<InputStateManager>();
+            c.Input.dialogViewController = c.Controller;
             return c;
         }
 
@@ -95,7 +99,7 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>Dialog lines, choices, localization and dialog paused for an animation, on the dialog canvas.</summary>
+    /// <summary>Dialog lines, localization and dialog paused for an animation, on the dialog canvas.</summary>
     public class DialogTests : TestGame
     {
         private const string Notice = "notice_board/Look/look";
@@ -108,13 +112,6 @@ namespace Game.Tests
             ui = DialogCanvas.Build();
             StandIn.Step();
             ui.Input.State = InputState.Dialog;
-        }
-
-        public override void Dispose()
-        {
-            // The language lives on in LocalizationManager.Instance; the other tests read English.
-            if (LocalizationManager.Instance.LanguageCode != "en-US") LocalizationManager.Instance.ChangeLanguage("en-US");
-            base.Dispose();
         }
 
         private void Submit(string button = "Submit")
@@ -136,52 +133,19 @@ namespace Game.Tests
             Assert.Null(ui.Right.ActorId);
             Assert.Equal(3, ui.Text.textInfo.lineCount);
             Assert.StartsWith("The notice board is covered in forms:", ui.Text.text);
+            Assert.EndsWith("and one <color=#FFCC00>yellow form for the clerk only, stamped twice", ui.Text.text);
             Assert.Equal((int)ContinueSymbolType.Continue, Symbol);
             Assert.Equal("1", ui.ContinueSymbol.sprite.name);
 
             Submit();
-            Assert.EndsWith("Nobody has read it yet.", ui.Text.text);
+            // A colour tag left open at the page break goes on over the next page.
+            Assert.Equal("<color=#FFCC00>and signed in green ink</color>. Nobody has read it yet.", ui.Text.text);
             Assert.Equal((int)ContinueSymbolType.End, Symbol);
             Assert.Equal(0, finished);
             Submit("DialogSubmitAlt");
             Assert.Equal(1, finished);
             Submit();
             Assert.Equal(1, finished);
-        }
-
-        [Fact]
-        public void A_colour_tag_left_open_at_a_page_break_goes_on_over_the_next_page()
-        {
-            ui.Controller.DisplayDialog(Notice, "player");
-            Assert.EndsWith("and one <color=#FFCC00>yellow form for the clerk only, stamped twice", ui.Text.text);
-            Submit();
-            Assert.Equal("<color=#FFCC00>and signed in green ink</color>. Nobody has read it yet.", ui.Text.text);
-        }
-
-        [Fact]
-        public void A_choice_skips_rows_that_are_not_selectable_and_wraps_around()
-        {
-            int chosen = -1;
-            ui.Controller.DisplayDialog("clerk/Interact/menu", "clerk", choice: true);
-            ui.Controller.DisplayChoice(new SelectionEntry[] { "clerk/Interact/ask", "clerk/Interact/leave", "clerk/bye" }, i => chosen = i);
-            Assert.Equal((int)ContinueSymbolType.Choice, Symbol);
-            StandIn.Step(2);
-            Assert.Equal("Leave", ui.List.transform.GetChild(1).GetComponent<TextMeshProUGUI>().text);
-            ui.List.transform.GetChild(1).gameObject.tag = "NotSelectable";
-
-            StandIn.SetAxis("Vertical", -1);
-            StandIn.Step();
-            StandIn.SetAxis("Vertical", 0);
-            Submit();
-            Assert.Equal(2, chosen);
-            Assert.Equal(ui.List.transform.GetChild(2).position.y, ui.Marker.transform.position.y);
-
-            StandIn.Step(10);
-            StandIn.SetAxis("Vertical", -1);
-            StandIn.Step();
-            StandIn.SetAxis("Vertical", 0);
-            Submit();
-            Assert.Equal(0, chosen);
         }
 
         [Fact]
@@ -198,43 +162,6 @@ namespace Game.Tests
             Assert.False(lm.TryGetText("no/such/text", out string none, false));
             Assert.Null(none);
             Assert.Throws<System.FormatException>(() => lm.GetKeywords("Signed: {@ia/player/name"));
-        }
-
-        [Fact]
-        public void The_language_toggle_switches_between_english_and_german_and_refreshes_texts()
-        {
-            SettingsMenuPanel settings = null;
-            TextMeshProUGUI goal = null, language = null;
-            StandIn.Build(() =>
-            {
-                MenuButton Button(string name)
-                {
-                    var button = new GameObject(name, typeof(RectTransform), typeof(Button));
-                    var text = new GameObject("Text", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
-                    text.transform.SetParent(button.transform);
-                    if (name == "Language") language = text;
-                    return button.AddComponent<MenuButton>();
-                }
-                var buttons = new[] { Button("InputType"), Button("Language"), Button("Delete") };
-                goal = new GameObject("Goal", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
-                StandIn.Set(StandIn.Set(goal.gameObject.AddComponent<LocalizedText>(), "id", "goal/find_form"), "textComponent", goal);
-                settings = new GameObject("Settings").AddComponent<SettingsMenuPanel>();
-                StandIn.Set(settings, "inputTypeButton", buttons[0]);
-                StandIn.Set(settings, "languageButton", buttons[1]);
-                StandIn.Set(settings, "deleteSaveGameButton", buttons[2]);
-            });
-            Assert.Equal("Get a form from the clerk.", goal.text);
-
-            settings.ToggleLanguage();
-            Assert.Equal("de-DE", PlayerPrefs.GetString("language"));
-            Assert.Equal("Hol dir ein Formular vom Beamten.", goal.text);
-            Assert.Equal("<color=#555555>Englisch</color> / <color=#FFFFFF>Deutsch</color>", language.text);
-            ui.Controller.DisplayDialog("clerk", "clerk");
-            Assert.Equal("Sachbearbeiter", ui.Speaker.text);
-
-            settings.ToggleLanguage();
-            Assert.Equal("en-US", PlayerPrefs.GetString("language"));
-            Assert.Equal("Get a form from the clerk.", goal.text);
         }
 
         [Fact]

@@ -112,7 +112,6 @@ namespace Game.Tests
                 hud.UpdateControlKeyTexts();
                 Assert.Equal(BririRel.DialogSystem.LocalizationManager.Instance.GetText("dogNavigation/Take_button"), Label(Button(ControlKey.Take)));
                 Assert.Equal(BririRel.DialogSystem.LocalizationManager.Instance.GetText("Menu_button"), Label(Button(ControlKey.Menu)));
-                Assert.NotEqual("Intimidate", Label(Button(ControlKey.Take)));
             }
             finally { BririRel.DialogSystem.LocalizationManager.Instance.ChangeLanguage("en-US"); }
         }

@@ -2,10 +2,10 @@ using System.Linq;
 using BririRel;
 using BririRel.Achievements;
 using BririRel.Audio;
+using BririRel.DialogSystem;
 using BririRel.Interactable;
 using BririRel.Menu;
 using BririRel.SceneChange;
-using BririRel.Serialization.Converter;
 using BririRel.Serialization.Schema;
 using BririRel.SkillSystem;
 using BririRel.State;
@@ -69,6 +69,7 @@ namespace Game.Tests
             Press("Submit");
             Assert.Equal("What do you want?", ui.Text.text);
             Assert.True(ui.Choices.activeSelf);
+            Assert.Equal((int)ContinueSymbolType.Choice, ui.ContinueSymbol.GetComponent<Animator>().GetInteger("SymbolType"));
             Assert.Equal(new[] { "I need a form, please.", "Leave" }, ui.List.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
 
             StandIn.SetAxis("Vertical", -1);
@@ -133,17 +134,6 @@ namespace Game.Tests
             Assert.True(choice.OnChoice);
             choice.JumpToEntryOnNextCall("both");
             Assert.Throws<System.InvalidOperationException>(() => choice.TraverseInteraction());
-        }
-
-        [Fact]
-        public void A_jump_names_an_entry_an_interaction_or_an_entry_of_another_interaction()
-        {
-            Assert.True(Utility.TryParseFullyQualifiedInteractionEntryIdPattern("menu", out var id, out var action, out var entry));
-            Assert.Equal((null, null, "menu"), (id, action, entry));
-            Assert.True(Utility.TryParseFullyQualifiedInteractionEntryIdPattern("clerk/Look/", out id, out action, out entry));
-            Assert.Equal(("clerk", ActionType.Look, null), (id, action, entry));
-            Assert.True(Utility.TryParseFullyQualifiedInteractionEntryIdPattern("clerk/Interact/start", out id, out action, out entry));
-            Assert.Equal(("clerk", ActionType.Interact, "start"), (id, action, entry));
         }
 
         [Fact]

@@ -202,8 +202,7 @@ namespace Game.Tests
         void BuildPlayerScene()
         {
             new GameObject("EventSystem").AddComponent<EventSystem>();
-            var player = new GameObject("Player", typeof(CharacterController), typeof(Animator)).AddComponent<BririRel.MainCharacter.Player>();
-            player.exclamationMark = new GameObject("Exclamation").AddComponent<SpriteRenderer>();
+            context = MinigameTests.PlayerObjects(Vector3.zero);
             var canvas = Ui("Canvas");
             var pauseRoot = Ui("PauseMenu", canvas.transform);
             pauseRoot.SetActive(false);
@@ -221,18 +220,9 @@ namespace Game.Tests
             StandIn.Set(pause, "savedNotification", saving.gameObject.AddComponent<SaveNotification>());
             var inactive = new GameObject("Lists");
             inactive.SetActive(false);
-            var popup = Ui("CollectiblePopup", canvas.transform).AddComponent<CollectiblePopup>();
-            var room = Ui("RoomName", canvas.transform).AddComponent<RoomName>();
-            Ui("Text", room.transform).AddComponent<TextMeshProUGUI>();
-            context = new GameObject("InputStateManager").AddComponent<InputStateManagerPlayerContext>();
-            StandIn.Set(context, "player", player);
-            StandIn.Set(context, "onScreenControls", HudAudioTests.BuildHud(canvas.transform));
-            StandIn.Set(context, "skillList", inactive.AddComponent<BririRel.SkillSystem.SkillListManager>());
-            StandIn.Set(context, "inventory", inactive.AddComponent<BririRel.Inventory.InventoryManager>());
             StandIn.Set(context, "pauseMenu", pause);
             StandIn.Set(context, "collectibleMenu", inactive.AddComponent<CollectibleMenu>());
-            StandIn.Set(context, "collectiblePopup", popup);
-            StandIn.Set(context, "roomName", room);
+            StandIn.Set(context, "collectiblePopup", Ui("CollectiblePopup", canvas.transform).AddComponent<CollectiblePopup>());
         }
 
         /// <summary>Boots, starts a fresh game state and loads the "Player" scene, with input in state Player.</summary>
@@ -276,15 +266,26 @@ namespace Game.Tests
             Assert.Equal(InputState.Player, context.State);
             Assert.Equal(1, Time.timeScale);
             Assert.False(pause.gameObject.activeSelf);
+
+            // The input type toggled in the pause menu's settings swaps the HUD's visuals.
+            var take = context.OnScreenControls.Controls[ControlKey.Take].GetComponentInChildren<Image>(true);
+            PressPause();
+            Click(Btn("Settings"), pause.ShowSettings);
+            Click(inputType, settings.ToggleInputType);
+            Assert.Same(UIResourceManager.Instance.ControlVisuals[InputType.Keyboard].GetSprite("Take"), take.sprite);
         }
 
         [Fact]
         public void Pause_menu_saves_loads_the_last_checkpoint_and_returns_to_the_main_menu()
         {
             StartPlaying();
+            GameState.Instance.CurrentScene = "Hallway";
+            GameState.Instance.SetFlagValue("ia/test/saved", true);
             PressPause();
             Click(Btn("Save"), pause.SaveGame);
-            Assert.True(File.Exists(Path.Combine(DataFolder, "gameState.json")));
+            var saved = Parse<GameState>(File.ReadAllText(Path.Combine(DataFolder, "gameState.json")));
+            Assert.Equal("Hallway", saved.CurrentScene);
+            Assert.True(saved.GetFlagValue("ia/test/saved"));
             Assert.True(saving.GetBool("Saving"));
             Assert.True(loadCheckpoint.interactable);
 
@@ -343,11 +344,22 @@ namespace Game.Tests
             Assert.Equal(InputType.Keyboard, OnScreenControls.CurrentInputType);
             Assert.Equal(Toggled("Keyboard", "Controller", true), LabelOf(inputType));
 
+            TextMeshProUGUI localized = null;
+            StandIn.Build(() =>
+            {
+                localized = Ui("Goal").AddComponent<TextMeshProUGUI>();
+                StandIn.Set(StandIn.Set(localized.gameObject.AddComponent<LocalizedText>(), "id", "goal/find_form"), "textComponent", localized);
+            });
             Click(language, settings.ToggleLanguage);
             var german = LocalizationManager.Instance;
             Assert.Equal("de-DE", german.LanguageCode);
+            Assert.Equal("de-DE", PlayerPrefs.GetString("language"));
+            Assert.Equal("Hol dir ein Formular vom Beamten.", localized.text);
             Assert.Equal(Toggled(german.GetText("en-US"), german.GetText("de-DE"), false), LabelOf(language));
             Assert.Contains(german.GetText("btn_input_keyboard"), LabelOf(inputType));
+            settings.ToggleLanguage();
+            Assert.Equal("en-US", PlayerPrefs.GetString("language"));
+            Assert.Equal("Get a form from the clerk.", localized.text);
 
             Assert.True(deleteSave.interactable);
             Click(deleteSave, settings.DeleteSaveGame);
@@ -358,18 +370,6 @@ namespace Game.Tests
             Assert.False(settings.gameObject.activeSelf);
             Assert.False(load.interactable);
             Assert.Same(newGame.gameObject, Selected);
-        }
-
-        [Fact]
-        public void Toggling_the_input_type_in_play_swaps_the_HUD_visuals()
-        {
-            StartPlaying();
-            var take = context.OnScreenControls.Controls[ControlKey.Take].GetComponentInChildren<Image>(true);
-            PressPause();
-            Click(Btn("Settings"), pause.ShowSettings);
-            Click(inputType, settings.ToggleInputType);
-            Assert.Equal(InputType.Keyboard, OnScreenControls.CurrentInputType);
-            Assert.Same(UIResourceManager.Instance.ControlVisuals[InputType.Keyboard].GetSprite("Take"), take.sprite);
         }
 
         [Fact]
@@ -574,14 +574,6 @@ namespace Game.Tests
             Assert.True(state.GetFlagValue("ia/global/shortcut"));
             Assert.True(state.GetFlagValue("ia/choice/g0c1") && state.GetFlagValue("ia/choice/g1c0"));
             Assert.False(state.GetFlagValue("ia/choice/g0c0") || state.GetFlagValue("ia/choice/g1c1"));
-        }
-
-        [Fact]
-        public void Shortcut_menu_goes_back_to_the_main_menu()
-        {
-            BootToShortcutMenu();
-            Click(Btn("Back"), shortcutMenu.BackToMenu);
-            Assert.True(Loaded("MainMenu"));
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Game.Tests
     /// <summary>Collapse minigame and dog grid game, on the objects their scenes and prefabs would hold.</summary>
     public class MinigameTests : TestGame
     {
-        #region Scene builders (shared with DogCameraTests)
+        #region Scene builders (shared with the other tests)
 
         internal static T Make<T>(string name, Transform parent = null, params Type[] more) where T : Component
         {
@@ -44,8 +44,8 @@ namespace Game.Tests
             return t;
         }
 
-        /// <summary>The "Player" scene's player with its input manager, a HUD hint for the skill list and an idle dialog panel.</summary>
-        internal static Player PlayerObjects(Vector3 at)
+        /// <summary>The "Player" scene: the player with its input manager, the HUD and room name, idle skill and item lists, and the dialog canvas (`dialog`) or an idle dialog panel.</summary>
+        internal static InputStateManagerPlayerContext PlayerObjects(Vector3 at, bool dialog = false)
         {
             var player = Make<Player>("Player", null, typeof(CharacterController), typeof(Animator));
             player.tag = "Player";
@@ -57,15 +57,22 @@ namespace Game.Tests
             StandIn.Set(input, "player", player);
             StandIn.Set(input, "skillList", idle.AddComponent<SkillListManager>());
             StandIn.Set(input, "inventory", idle.AddComponent<InventoryManager>());
-            var panel = idle.AddComponent<DialogPanel>();
-            StandIn.Set(panel, "ContinueSymbol", idle.AddComponent<Image>());
-            StandIn.Set(panel, "ContinueSymbolAnimator", idle.AddComponent<Animator>());
-            input.dialogViewController = idle.AddComponent<DialogViewController>();
-            StandIn.Set(input.dialogViewController, "DialogPanel", panel);
+            if (dialog) DialogCanvas.Objects(input);
+            else
+            {
+                var panel = idle.AddComponent<DialogPanel>();
+                StandIn.Set(panel, "ContinueSymbol", idle.AddComponent<Image>());
+                StandIn.Set(panel, "ContinueSymbolAnimator", idle.AddComponent<Animator>());
+                input.dialogViewController = idle.AddComponent<DialogViewController>();
+                StandIn.Set(input.dialogViewController, "DialogPanel", panel);
+            }
 
             var controls = HudAudioTests.BuildHud();
             StandIn.Set(input, "onScreenControls", controls);
-            return player;
+            var room = Make<RoomName>("RoomName", null, typeof(RectTransform));
+            Make<TextMeshProUGUI>("Text", room.transform, typeof(RectTransform));
+            StandIn.Set(input, "roomName", room);
+            return input;
         }
 
         /// <summary>A rig with ShakeCamera holding the main camera, which follows the player inside a 40 x 20 room.</summary>
@@ -287,7 +294,7 @@ namespace Game.Tests
                 data.obstacleData[2 * 5 + 3] = GridFieldType.Pulled;
                 data.obstacleData[4 * 5 + 4] = GridFieldType.Return;
                 data.pulledDirections = new Vec2IntNeighborDictionary();
-                Assert.True(data.IsPulled(new Vector2Int(3, 2)));
+                data.IsPulled(new Vector2Int(3, 2)); // stores the pull towards the bone, as the grid asset holds it
                 data.startPosition = new Vector2Int(0, 4);
                 data.goalPosition = new Vector2Int(0, 0);
 

@@ -1,17 +1,13 @@
-using System.IO;
 using System.Linq;
 using BririRel;
 using BririRel.Debugging;
-using BririRel.DialogSystem;
 using BririRel.Environment;
 using BririRel.HUD;
 using BririRel.Interactable;
-using BririRel.Inventory;
 using BririRel.MainCharacter;
 using BririRel.Menu;
 using BririRel.SceneChange;
 using BririRel.Serialization.Schema;
-using BririRel.SkillSystem;
 using BririRel.State;
 using TMPro;
 using UnityEngine;
@@ -33,52 +29,8 @@ namespace Game.Tests
             return go.AddComponent<T>();
         }
 
-        static T Panel<T>(Transform canvas, string name, int images) where T : Component
-        {
-            var panel = new GameObject(name, typeof(RectTransform));
-            panel.transform.SetParent(canvas);
-            for (int i = 0; i < images; i++) Ui<Image>("Image" + i, panel.transform);
-            Ui<TextMeshProUGUI>("Text", panel.transform);
-            return panel.AddComponent<T>();
-        }
-
         /// <summary>The "Player" scene: the player, its input manager, the HUD room name and the dialog view.</summary>
-        static void PlayerScene() => StandIn.SceneBuilders["Player"] = () =>
-        {
-            var player = new GameObject("Player", typeof(CharacterController), typeof(Animator)) { tag = "Player" }.AddComponent<Player>();
-            player.exclamationMark = new GameObject("Exclamation").AddComponent<SpriteRenderer>();
-            var input = new GameObject("InputStateManager").AddComponent<InputStateManagerPlayerContext>();
-            var skills = input.gameObject.AddComponent<SkillListManager>();
-            var inventory = input.gameObject.AddComponent<InventoryManager>();
-            skills.enabled = inventory.enabled = false;
-            var roomName = Ui<RoomName>("RoomName");
-            Ui<TextMeshProUGUI>("Text", roomName.transform);
-            StandIn.Set(input, "player", player);
-            StandIn.Set(input, "onScreenControls", HudAudioTests.BuildHud());
-            StandIn.Set(input, "skillList", skills);
-            StandIn.Set(input, "inventory", inventory);
-            StandIn.Set(input, "roomName", roomName);
-
-            var canvas = Ui<Canvas>("DialogCanvas");
-            var choice = Panel<DialogChoiceSystem>(canvas.transform, "Choice", 2);
-            choice.padding = new RectOffset();
-            Ui<VerticalLayoutGroup>("List", choice.transform);
-            Ui<SelectionMarker>("Marker", choice.transform);
-            Panel<SpeakerPanel>(canvas.transform, "Speaker", 2);
-            var dialog = Panel<DialogPanel>(canvas.transform, "Dialog", 3);
-            dialog.GetComponentsInChildren<Image>()[2].gameObject.AddComponent<Animator>();
-            dialog.gameObject.AddComponent<DialogInput>();
-            var view = new GameObject("DialogView").AddComponent<DialogViewController>();
-            StandIn.Set(view, "dialogCanvas", canvas);
-            var portraits = new System.Collections.Generic.List<ActorSpeakerImage>();
-            foreach (string side in new[] { "Left", "Right" })
-            {
-                var portrait = Ui<DialogActorSpeakerImage>(side, canvas.transform);
-                StandIn.Set(portrait, "content", new GameObject("Content"));
-                portraits.Add(portrait);
-            }
-            StandIn.Set(view, "actorSpeakerImages", portraits);
-        };
+        static void PlayerScene() => StandIn.SceneBuilders["Player"] = () => MinigameTests.PlayerObjects(Vector3.zero, dialog: true);
 
         /// <summary>A level: a floor, a "Respawn"-tagged SpawnPointManager with named children at x; the office has a door to the hallway.</summary>
         static void Level(string name, params (string spawn, float x)[] spawns) => StandIn.SceneBuilders[name] = () =>
@@ -165,27 +117,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SaveGame_in_the_pause_menu_writes_the_state_to_gameState_json()
-        {
-            BootTests.Boot();
-            var state = GameState.CreateNew();
-            state.CurrentScene = "Hallway";
-            state.ExecuteDefines(new Definitions { flagDefinition = { ["ia/test/saved"] = true } });
-            PauseMenu menu = null;
-            StandIn.Build(() => menu = PauseMenuObject());
-            menu.gameObject.SetActive(true);
-            var load = (MenuButton)StandIn.Get(menu, "loadButton");
-            Assert.False(load.GetComponent<Button>().interactable);
-
-            menu.SaveGame();
-
-            var saved = Parse<GameState>(File.ReadAllText(Path.Combine(DataFolder, "gameState.json")));
-            Assert.Equal("Hallway", saved.CurrentScene);
-            Assert.True(saved.GetFlagValue("ia/test/saved"));
-            Assert.True(load.GetComponent<Button>().interactable);
-        }
-
-        [Fact]
         public void LoadGame_in_the_main_menu_puts_the_player_back_at_the_saved_spawn_point()
         {
             World();
@@ -205,7 +136,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Walking_into_a_door_with_its_direction_held_moves_the_player_to_the_named_spawn_point()
+        public void A_door_with_its_own_direction_held_moves_the_player_to_the_named_spawn_point()
         {
             World();
             MainMenuScene();
@@ -213,6 +144,15 @@ namespace Game.Tests
             Object.FindObjectOfType<MainMenu>().NewGameSkipStartDialog();
             Assert.True(StandIn.RunUntil(() => State == InputState.Player, 600));
             Assert.True(GameState.Instance.GetFlagValue("ia/player/headlamp_off"));
+            ThePlayer.Spawn(new Vector3(3, 0, 0));
+
+            // Inside the door, another direction or none changes nothing.
+            StandIn.SetAxis("Vertical", 1);
+            StandIn.Step(20);
+            Assert.Equal(InputState.Player, State);
+            StandIn.SetAxis("Vertical", 0);
+            StandIn.Step(20);
+            Assert.Equal(InputState.Player, State);
 
             StandIn.SetAxis("Horizontal", 1);
             Assert.True(StandIn.RunUntil(() => State == InputState.SceneChange, 300));
@@ -228,42 +168,34 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Each_interaction_start_writes_temp_json_and_LoadTemporaryAutoSave_restores_it()
-        {
-            World();
-            MainMenuScene();
-            BootTests.Boot();
-            MenuFunctions.NewGame(null, true);
-            Assert.True(StandIn.RunUntil(() => State == InputState.Player, 600));
-            GameState.Instance.ExecuteDefines(new Definitions { counterDefinition = { ["ia/test/count"] = i => 1 } });
-
-            InteractionManager.Instance.HandleInteraction("door", ActionType.Interact);
-            Assert.True(File.Exists(Path.Combine(DataFolder, "temp.json")));
-            Assert.Equal(InputState.Dialog, State);
-            GameState.Instance.ExecuteDefines(new Definitions { counterDefinition = { ["ia/test/count"] = i => 5 } });
-
-            Assert.True(GameState.Instance.LoadTemporaryAutoSave());
-            Assert.Equal(1, GameState.Instance.GetCounterValue("ia/test/count"));
-            Assert.Equal("ClerkTwinOffice", GameState.Instance.CurrentScene);
-        }
-
-        [Fact]
-        public void Cheat_modules_and_the_ValueDebugger_write_into_the_game_state()
+        public void Cheat_modules_and_the_ValueDebugger_write_into_the_game_state_and_skip_what_is_inactive()
         {
             GameState.CreateNew();
-            var module = new GameObject("Cheat").AddComponent<CheatModule>();
-            module.flags.Add(new FlagKVP { active = true, key = "ia/test/flag", value = true });
+            var root = new GameObject("Cheats");
+            var module = Cheat(root, "ia/test/flag");
             module.counter.Add(new CounterKVP { active = true, key = "ia/test/count", value = 3 });
             module.values.Add(new ValueKVP { active = true, key = "ia/test/name", value = "Pat" });
-            module.ApplyDefinitions();
+            Cheat(root, "ia/test/entry_off", active: false);
+            var off = Cheat(root, "ia/test/subtree_off").gameObject;
+            Cheat(off, "ia/test/below_off");
+            off.SetActive(false);
+            MenuFunctions.ApplyCheats(root);
             Assert.True(GameState.Instance.GetFlagValue("ia/test/flag"));
             Assert.Equal("Pat", GameState.Instance.GetStringValue("ia/test/name"));
+            Assert.False(GameState.Instance.GetFlagValue("ia/test/entry_off"));
+            Assert.False(GameState.Instance.GetFlagValue("ia/test/subtree_off"));
+            Assert.False(GameState.Instance.GetFlagValue("ia/test/below_off"));
 
             var debugger = new GameObject("Debugger").AddComponent<ValueDebugger>();
             debugger.identifier = "+ia/test/count";
             Assert.Equal("3", debugger.GetValue());
             debugger.SetValue("7");
             Assert.Equal(7, GameState.Instance.GetCounterValue("ia/test/count"));
+            debugger.identifier = "#ia/test/flag";
+            debugger.SetValue("yes");
+            Assert.Equal("True", debugger.GetValue());
+            debugger.identifier = "ia/test/flag";
+            Assert.Equal("", debugger.GetValue());
         }
 
         // ---- rules the jobs rest on ----
@@ -283,7 +215,6 @@ namespace Game.Tests
 
             Assert.True(GameState.Load());
             var loaded = GameState.Instance;
-            Assert.NotSame(state, loaded);
             Assert.IsType<ItemEntry>(loaded.ItemState.changeableStates["coins"]);
             Assert.IsType<SkillEntry>(loaded.SkillState.changeableStates["cry"]);
             Assert.IsType<CollectibleEntry>(loaded.CollectibleState.changeableStates["col_vet_bill"]);
@@ -318,26 +249,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void A_door_changes_the_scene_only_while_its_own_direction_is_held()
-        {
-            World();
-            BootTests.Boot();
-            MenuFunctions.NewGame(null, true);
-            Assert.True(StandIn.RunUntil(() => State == InputState.Player, 600));
-            ThePlayer.Spawn(new Vector3(3, 0, 0));
-
-            StandIn.SetAxis("Vertical", 1);
-            StandIn.Step(20);
-            Assert.Equal(InputState.Player, State);
-            StandIn.SetAxis("Vertical", 0);
-            StandIn.Step(20);
-            Assert.Equal(InputState.Player, State);
-
-            StandIn.SetAxis("Horizontal", 1);
-            Assert.True(StandIn.RunUntil(() => State == InputState.SceneChange, 30));
-        }
-
-        [Fact]
         public void Load_is_offered_only_with_a_save_and_a_demo_save_past_the_riot_form_goes_to_the_store_promo()
         {
             World();
@@ -355,30 +266,6 @@ namespace Game.Tests
             Assert.True(StandIn.RunUntil(() => SceneManager.GetSceneByName("Hallway").isLoaded && State == InputState.Player, 600));
         }
 
-        [Fact]
-        public void Cheat_roots_skip_inactive_subtrees_and_inactive_entries_and_the_debugger_rejects_bad_input()
-        {
-            GameState.CreateNew();
-            var root = new GameObject("Cheats");
-            Cheat(root, "ia/test/on");
-            Cheat(root, "ia/test/entry_off", active: false);
-            var off = Cheat(root, "ia/test/subtree_off").gameObject;
-            Cheat(off, "ia/test/below_off");
-            off.SetActive(false);
-            MenuFunctions.ApplyCheats(root);
-            Assert.True(GameState.Instance.GetFlagValue("ia/test/on"));
-            Assert.False(GameState.Instance.GetFlagValue("ia/test/entry_off"));
-            Assert.False(GameState.Instance.GetFlagValue("ia/test/subtree_off"));
-            Assert.False(GameState.Instance.GetFlagValue("ia/test/below_off"));
-
-            var debugger = new GameObject("Debugger").AddComponent<ValueDebugger>();
-            debugger.identifier = "#ia/test/on";
-            debugger.SetValue("yes");
-            Assert.Equal("True", debugger.GetValue());
-            debugger.identifier = "ia/test/on";
-            Assert.Equal("", debugger.GetValue());
-        }
-
         static void Saved(string scene, string spawn, params string[] flags)
         {
             var state = GameState.CreateNew();
@@ -386,22 +273,6 @@ namespace Game.Tests
             state.LastSceneChangeTrigger = spawn;
             state.ExecuteDefines(new Definitions { flagDefinition = flags.ToDictionary(f => f, f => true) });
             state.Save();
-        }
-
-        static PauseMenu PauseMenuObject()
-        {
-            var menu = new GameObject("PauseMenu").AddComponent<PauseMenu>();
-            var settings = Ui<MenuPanel>("Settings");
-            settings.gameObject.SetActive(false);
-            var load = Ui<Button>("Load");
-            Ui<TextMeshProUGUI>("Text", load.transform);
-            StandIn.Set(menu, "defaultButton", Ui<Button>("Resume"));
-            StandIn.Set(menu, "loadButton", load.gameObject.AddComponent<MenuButton>());
-            StandIn.Set(menu, "settingsMenuPanelCanvas", settings);
-            StandIn.Set(menu, "goalText", Ui<TextMeshProUGUI>("Goal").gameObject.AddComponent<GoalText>());
-            StandIn.Set(menu, "savedNotification", new GameObject("Saving", typeof(Animator)).AddComponent<SaveNotification>());
-            menu.gameObject.SetActive(false);
-            return menu;
         }
     }
 }

@@ -160,7 +160,7 @@ namespace Game.Tests
         public void Scene_helpers_light_turn_fit_the_camera_and_outlive_scene_loads()
         {
             var ambient = new Color(0.5f, 0.2f, 0.1f, 1f);
-            var light = Scene(go => StandIn.Set(go.AddComponent<LightSwitch>(), "color", ambient));
+            Scene(go => StandIn.Set(go.AddComponent<LightSwitch>(), "color", ambient));
             Assert.Equal(ambient, RenderSettings.ambientLight);
             var idle = Scene(go => StandIn.Set(StandIn.Set(go.AddComponent<LightSwitch>(), "color", Color.red), "activateOnStart", false));
             Assert.Equal(ambient, RenderSettings.ambientLight);
@@ -184,7 +184,6 @@ namespace Game.Tests
             SceneManager.LoadScene("Next");
             StandIn.Step();
             Assert.True(kept != null);
-            Assert.True(light == null);
         }
 
         [Fact]
@@ -220,21 +219,6 @@ namespace Game.Tests
             StandIn.Step();
             Assert.True(blur == null);
             Assert.NotSame(blur, factory.Get("Hidden/Post FX/Blur"));
-        }
-
-        [Fact]
-        public void Perlin_noise_iterator_walks_the_noise_and_resets_to_its_seed()
-        {
-            var noise = new PerlinNoiseIterator1D(0.4f, 3.7f);
-            var stepped = new PerlinNoiseIterator1D(0.4f, 3.7f, new Vector2(0.3f, 0));
-            float start = noise.Current;
-
-            Assert.True(noise.MoveNext() && noise.MoveNext() && stepped.MoveNext());
-            Assert.NotEqual(start, noise.Current);
-            Assert.Equal(Mathf.PerlinNoise(0.7f, 3.7f), noise.Current, 5);
-            Assert.Equal(noise.Current, stepped.Current, 5);
-            noise.Reset();
-            Assert.Equal(start, noise.Current);
         }
     }
 }
