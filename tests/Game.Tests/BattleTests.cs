@@ -336,15 +336,13 @@ namespace Game.Tests
             return panel;
         }
 
-        private static T Speaker<T>(string name, Transform parent) where T : ActorSpeakerImage
+        private static BattleActorSpeakerImage Speaker(string name, Transform parent)
         {
             var go = Go(name, parent, typeof(RectTransform));
-            var content = Go("Content", go.transform, typeof(RectTransform));
-            var image = StandIn.Set(go.AddComponent<T>(), "content", content);
-            return image is DialogActorSpeakerImage ? StandIn.Set(image, "hideAnimator", go.AddComponent<Animator>()) : image;
+            return StandIn.Set(go.AddComponent<BattleActorSpeakerImage>(), "content", Go("Content", go.transform, typeof(RectTransform)));
         }
 
-        private static DialogViewController DialogCanvas<TChoice, TSpeaker>(Action<TChoice> setup) where TChoice : SelectionSystem where TSpeaker : ActorSpeakerImage
+        private static DialogViewController BattleDialogCanvas()
         {
             var canvas = Go("DialogCanvas", null, typeof(RectTransform));
             canvas.AddComponent<Canvas>();
@@ -356,11 +354,11 @@ namespace Game.Tests
             var choice = Panel("Choice", canvas.transform);
             Go("List", choice.transform, typeof(RectTransform)).AddComponent<VerticalLayoutGroup>();
             Go("Marker", choice.transform, typeof(RectTransform)).AddComponent<SelectionMarker>();
-            setup(choice.AddComponent<TChoice>());
+            choice.AddComponent<SkillEntryBox>().skillEntryPrefab = EntryPrefab();
             var controller = canvas.AddComponent<DialogViewController>();
             StandIn.Set(controller, "dialogCanvas", canvas.GetComponent<Canvas>());
             return StandIn.Set(controller, "actorSpeakerImages", new List<ActorSpeakerImage>
-                { Speaker<TSpeaker>("Left", canvas.transform), Speaker<TSpeaker>("Right", canvas.transform) });
+                { Speaker("Left", canvas.transform), Speaker("Right", canvas.transform) });
         }
 
         private static TextMeshProUGUI EntryPrefab() => StandIn.Prefab("Entry", go => go.AddComponent<TextMeshProUGUI>(), typeof(RectTransform)).GetComponent<TextMeshProUGUI>();
@@ -409,7 +407,7 @@ namespace Game.Tests
         private static void BattleScene(float battleDuration)
         {
             Go("InputStateManager").AddComponent<InputStateManager>();
-            var dialog = DialogCanvas<SkillEntryBox, BattleActorSpeakerImage>(c => c.skillEntryPrefab = EntryPrefab());
+            var dialog = BattleDialogCanvas();
             var speakers = dialog.GetComponentsInChildren<BattleActorSpeakerImage>();
             var camera = Shaker<ShakeCamera>("BattleCamera");
             var panelShake = Shaker<UIShake>("Panel");
