@@ -28,7 +28,6 @@ namespace Game.Tests
     /// <summary>Jobs 16-23: walking, interactables, inventory, skills, soft border, switchers, collectibles, trigger helpers.</summary>
     public class PlayerWorldTests : TestGame
     {
-        private readonly List<string> behaviors = new List<string>();
         protected InputStateManagerPlayerContext input;
         protected Player player;
         protected CollectiblePopup popup;
@@ -42,12 +41,6 @@ namespace Game.Tests
             GameState.CreateNew();
         }
 
-        public override void Dispose()
-        {
-            foreach (string id in behaviors) InteractionManager.Instance.Interactables.Remove(id);
-            base.Dispose();
-        }
-
         protected static bool Flag(string key) => GameState.Instance.GetFlagValue(key);
 
         protected static void Define(string key, bool value)
@@ -58,13 +51,11 @@ namespace Game.Tests
         {
             string json = string.Join(",", interactions.Select(i => $"\"{i.action}\":{{\"root\":\"a\",\"interactionEntries\":{{\"a\":{{\"define\":{i.define}}}}}}}"));
             InteractionManager.Instance.Interactables[id] = Parse<InteractableBehavior>($"{{\"interactableId\":\"{id}\",\"interactions\":{{{json}}}}}");
-            behaviors.Add(id);
         }
 
         protected void BehaveJson(string id, string interactionsJson)
         {
             InteractionManager.Instance.Interactables[id] = Parse<InteractableBehavior>($"{{\"interactableId\":\"{id}\",\"interactions\":{interactionsJson}}}");
-            behaviors.Add(id);
         }
 
         protected static GameObject UI(string name, Transform parent, float width = 100, float height = 100)
