@@ -12,12 +12,7 @@ namespace FullSerializer
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public sealed class fsPropertyAttribute : Attribute
-    {
-        public string Name;
-        public fsPropertyAttribute() { }
-        public fsPropertyAttribute(string name) { Name = name; }
-    }
+    public sealed class fsPropertyAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class fsIgnoreAttribute : Attribute { }
@@ -25,8 +20,6 @@ namespace FullSerializer
     public abstract class fsObjectProcessor
     {
         public virtual bool CanProcess(Type type) => false;
-        public virtual void OnBeforeSerialize(Type storageType, object instance) { }
-        public virtual void OnAfterSerialize(Type storageType, object instance, ref fsData data) { }
         public virtual void OnBeforeDeserialize(Type storageType, ref fsData data) { }
         public virtual void OnAfterDeserialize(Type storageType, object instance) { }
     }

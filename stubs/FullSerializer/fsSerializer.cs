@@ -52,8 +52,6 @@ namespace FullSerializer
 
         internal fsResult TrySerialize(Type storageType, Type overrideConverterType, object instance, out fsData data)
         {
-            var processors = Processors(storageType);
-            foreach (var p in processors) p.OnBeforeSerialize(storageType, instance);
             var result = fsResult.Success;
             if (instance == null) data = fsData.Null;
             else
@@ -71,7 +69,6 @@ namespace FullSerializer
                     data = new fsData(wrapped);
                 }
             }
-            foreach (var p in processors) p.OnAfterSerialize(storageType, instance, ref data);
             return result;
         }
 
@@ -298,18 +295,15 @@ namespace FullSerializer
                     if (field.Name.Contains('<') || typeof(Delegate).IsAssignableFrom(field.FieldType)) continue;
                     if (field.IsDefined(typeof(NonSerializedAttribute)) || field.IsDefined(typeof(fsIgnoreAttribute))) continue;
                     if (!field.IsPublic && !field.IsDefined(typeof(UnityEngine.SerializeField)) && !field.IsDefined(typeof(fsPropertyAttribute))) continue;
-                    var name = field.GetCustomAttribute<fsPropertyAttribute>()?.Name ?? field.Name;
-                    if (names.Add(name)) members.Add(new Member { Name = name, Type = field.FieldType, Field = field });
+                    if (names.Add(field.Name)) members.Add(new Member { Name = field.Name, Type = field.FieldType, Field = field });
                 }
                 foreach (var property in level.GetProperties(Declared))
                 {
                     if (property.GetIndexParameters().Length > 0 || property.SetMethod == null || property.GetMethod == null) continue;
                     if (property.IsDefined(typeof(fsIgnoreAttribute)) || typeof(Delegate).IsAssignableFrom(property.PropertyType)) continue;
-                    var attribute = property.GetCustomAttribute<fsPropertyAttribute>();
                     var auto = property.GetMethod.IsPublic && level.GetField($"<{property.Name}>k__BackingField", Declared) != null;
-                    if (attribute == null && !auto) continue;
-                    var name = attribute?.Name ?? property.Name;
-                    if (names.Add(name)) members.Add(new Member { Name = name, Type = property.PropertyType, Property = property });
+                    if (!property.IsDefined(typeof(fsPropertyAttribute)) && !auto) continue;
+                    if (names.Add(property.Name)) members.Add(new Member { Name = property.Name, Type = property.PropertyType, Property = property });
                 }
                 levels.Insert(0, members);
             }

@@ -40,10 +40,9 @@ namespace UnityEngine.EventSystems
         protected virtual void OnEnable() { systems.Remove(this); systems.Add(this); }
         protected virtual void OnDisable() => systems.Remove(this);
 
-        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
-
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        public void SetSelectedGameObject(GameObject selected)
         {
+            var pointer = new BaseEventData(this);
             if (alreadySelecting)
             {
                 Debug.LogError("Attempting to select " + selected + " while already selecting an object.");

@@ -14,7 +14,6 @@ namespace UnityEngine.Events
         private List<UnityAction> calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void RemoveAllListeners() => calls.Clear();
         public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
 
@@ -28,8 +27,6 @@ namespace UnityEngine.Events
         private List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }
 
         internal UnityEvent<T0> Copy() { var c = (UnityEvent<T0>)MemberwiseClone(); c.calls = new List<UnityAction<T0>>(calls); return c; }

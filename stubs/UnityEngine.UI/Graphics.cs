@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public struct UIVertex
     {
-        public Vector3 position;
         public Color32 color;
     }
 }
@@ -27,19 +26,16 @@ namespace UnityEngine.UI
         public virtual void SetVerticesDirty() => verticesDirty = true;
         private protected virtual int QuadCount => 1;
 
-        // QuadCount quads over the rect (bottom left, top left, top right, bottom right; a Text has
-        // one a visible character) in the graphic's colour, handed to each mesh effect on the object.
+        // QuadCount quads of four vertices (a Text has one a visible character) in the graphic's
+        // colour, handed to each mesh effect on the object.
         internal static void RebuildDirty()
         {
             foreach (Graphic g in FindObjectsOfType<Graphic>())
             {
                 if (!g.verticesDirty || !g.isActiveAndEnabled || g.rectTransform == null) continue;
                 g.verticesDirty = false;
-                Rect r = g.rectTransform.rect;
                 var vh = new VertexHelper();
-                for (int q = 0; q < g.QuadCount; q++)
-                    foreach (Vector2 p in new[] { new Vector2(r.xMin, r.yMin), new Vector2(r.xMin, r.yMax), new Vector2(r.xMax, r.yMax), new Vector2(r.xMax, r.yMin) })
-                        vh.AddVert(new UIVertex { position = p, color = g.color });
+                for (int v = 0; v < 4 * g.QuadCount; v++) vh.AddVert(new UIVertex { color = g.color });
                 foreach (BaseMeshEffect effect in g.GetComponents<BaseMeshEffect>()) effect.ModifyMesh(vh);
                 g.mesh = vh;
             }
@@ -58,9 +54,8 @@ namespace UnityEngine.UI
         private string textValue = "";
         public string text { get => textValue; set { textValue = value ?? ""; SetVerticesDirty(); } }
         private protected override int QuadCount => textValue.Count(c => !char.IsWhiteSpace(c));
-        public int fontSize { get; set; } = 14;
-        public float preferredWidth => TextLayout.Width(TextLayout.Lay(textValue, fontSize, 0f, out _));
-        public float preferredHeight => TextLayout.Height(TextLayout.Lay(textValue, fontSize, rectTransform != null ? rectTransform.rect.width : 0f, out _), fontSize);
+        private const int FontSize = 14;
+        public float preferredHeight => TextLayout.Height(TextLayout.Lay(textValue, FontSize, rectTransform != null ? rectTransform.rect.width : 0f), FontSize);
     }
 
     public abstract class BaseMeshEffect : MonoBehaviour

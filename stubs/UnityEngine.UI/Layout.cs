@@ -104,12 +104,11 @@ namespace UnityEngine.UI
     // breaks, as in the raw text) wrap at the given width (none when 0 or less); '\n' breaks a line.
     internal static class TextLayout
     {
-        internal struct Line { public int first, count, words; public float width; }
+        internal struct Line { public int count, words; public float width; }
 
-        internal static List<Line> Lay(string raw, float fontSize, float wrapWidth, out int charCount)
+        internal static List<Line> Lay(string raw, float fontSize, float wrapWidth)
         {
             var lines = new List<Line>();
-            charCount = 0;
             if (string.IsNullOrEmpty(raw)) return lines;
             float advance = fontSize * 0.5f;
             var hidden = new bool[raw.Length];
@@ -123,7 +122,6 @@ namespace UnityEngine.UI
             }
             var line = new Line();
             float trailing = 0f;
-            int c = 0;
             for (int i = 0; i < raw.Length;)
             {
                 char ch = raw[i];
@@ -131,10 +129,9 @@ namespace UnityEngine.UI
                 {
                     if (!hidden[i])
                     {
-                        if (line.count++ == 0) line.first = c;
-                        c++;
+                        line.count++;
                         if (ch == ' ') trailing += advance;
-                        else { lines.Add(line); line = new Line { first = c }; trailing = 0f; }
+                        else { lines.Add(line); line = new Line(); trailing = 0f; }
                     }
                     i++;
                     continue;
@@ -145,19 +142,16 @@ namespace UnityEngine.UI
                 if (wrapWidth > 0f && line.words > 0 && w > 0f && line.width + trailing + w > wrapWidth + 0.001f)
                 {
                     lines.Add(line);
-                    line = new Line { first = c };
+                    line = new Line();
                     trailing = 0f;
                 }
-                if (line.count == 0) line.first = c;
                 line.width += trailing + w;
                 trailing = 0f;
                 line.count += visible;
                 line.words++;
-                c += visible;
                 i = end;
             }
             lines.Add(line);
-            charCount = c;
             return lines;
         }
 

@@ -77,8 +77,6 @@ namespace UnityEngine
     {
         private float alphaValue = 1f;
         public float alpha { get => alphaValue; set => alphaValue = Mathf.Clamp01(value); }
-        // A group that is not interactable makes the Selectables below it non-interactable.
-        public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
     }
 }

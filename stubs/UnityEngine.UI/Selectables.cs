@@ -33,7 +33,6 @@ namespace UnityEngine.UI
 
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
         public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white, disabledColor = new Color(0.784f, 0.784f, 0.784f, 0.502f) };
-        public Graphic targetGraphic { get; set; }
 
         // Turning interactable off while selected drops the selection, as Unity does.
         public bool interactable
@@ -47,18 +46,6 @@ namespace UnityEngine.UI
                 if (!value && es != null && es.currentSelectedGameObject == gameObject && !es.alreadySelecting)
                     es.SetSelectedGameObject(null);
             }
-        }
-
-        // Also false under a CanvasGroup that is not interactable.
-        public bool IsInteractable()
-        {
-            if (!interactableValue) return false;
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                CanvasGroup g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled && !g.interactable) return false;
-            }
-            return true;
         }
 
         protected virtual void OnEnable() { if (!all.Contains(this)) all.Add(this); }
@@ -93,7 +80,7 @@ namespace UnityEngine.UI
             float bestScore = 0f;
             foreach (Selectable s in all)
             {
-                if (s == this || s == null || !s.isActiveAndEnabled || !s.IsInteractable() || s.navigation.mode == Navigation.Mode.None) continue;
+                if (s == this || s == null || !s.isActiveAndEnabled || !s.interactable || s.navigation.mode == Navigation.Mode.None) continue;
                 Vector3 d = s.transform.position - from;
                 float dot = Vector3.Dot(dir, d);
                 if (dot <= 0f) continue;
@@ -126,7 +113,7 @@ namespace UnityEngine.UI
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
-        internal override void OnSubmitInput() { if (isActiveAndEnabled && IsInteractable()) onClick.Invoke(); }
+        internal override void OnSubmitInput() { if (isActiveAndEnabled && interactable) onClick.Invoke(); }
         internal override void OnCloned() => onClick = (ButtonClickedEvent)onClick?.Copy();
     }
 
@@ -138,17 +125,18 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged = new ToggleEvent();
         private bool isOnValue;
 
-        public bool isOn { get => isOnValue; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        private void Set(bool value, bool notify)
+        public bool isOn
         {
-            if (isOnValue == value) return;
-            isOnValue = value;
-            if (notify) onValueChanged.Invoke(value);
+            get => isOnValue;
+            set
+            {
+                if (isOnValue == value) return;
+                isOnValue = value;
+                onValueChanged.Invoke(value);
+            }
         }
 
-        internal override void OnSubmitInput() { if (isActiveAndEnabled && IsInteractable()) isOn = !isOn; }
+        internal override void OnSubmitInput() { if (isActiveAndEnabled && interactable) isOn = !isOn; }
         internal override void OnCloned() => onValueChanged = (ToggleEvent)onValueChanged?.Copy();
     }
 
@@ -159,31 +147,26 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged = new SliderEvent();
         public RectTransform fillRect;
-        private float minValueField, maxValueField = 1f, valueField;
-        private bool wholeNumbersField;
+        private float maxValueField = 1f, valueField;
 
-        // Changing the range or wholeNumbers re-clamps the value (raising onValueChanged if it moves).
-        public float minValue { get => minValueField; set { minValueField = value; Set(valueField, true); } }
-        public float maxValue { get => maxValueField; set { maxValueField = value; Set(valueField, true); } }
-        public bool wholeNumbers { get => wholeNumbersField; set { wholeNumbersField = value; Set(valueField, true); } }
-        public float value { get => wholeNumbersField ? Mathf.Round(valueField) : valueField; set => Set(value, true); }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
+        // Changing the range re-clamps the value (raising onValueChanged if it moves).
+        public float maxValue { get => maxValueField; set { maxValueField = value; Set(valueField); } }
+        public float value { get => valueField; set => Set(value); }
 
-        private void Set(float input, bool notify)
+        private void Set(float input)
         {
-            float v = Mathf.Clamp(input, minValueField, maxValueField);
-            if (wholeNumbersField) v = Mathf.Round(v);
+            float v = Mathf.Clamp(input, 0f, maxValueField);
             if (v == valueField) return;
             valueField = v;
-            if (notify) onValueChanged.Invoke(v);
+            onValueChanged.Invoke(v);
         }
 
-        // Left/Right steps the value (1, or a tenth of the range) unless navigation leads elsewhere.
+        // Left/Right steps the value (a tenth of the range) unless navigation leads elsewhere.
         internal override void OnMoveInput(Vector2 dir)
         {
             Selectable next = dir.x < 0 ? FindSelectableOnLeft() : dir.x > 0 ? FindSelectableOnRight() : null;
-            if (dir.x == 0 || next != null || !isActiveAndEnabled || !IsInteractable()) { base.OnMoveInput(dir); return; }
-            float step = wholeNumbersField ? 1f : (maxValueField - minValueField) * 0.1f;
+            if (dir.x == 0 || next != null || !isActiveAndEnabled || !interactable) { base.OnMoveInput(dir); return; }
+            float step = maxValueField * 0.1f;
             value = valueField + Mathf.Sign(dir.x) * step;
         }
 

@@ -7,13 +7,13 @@ namespace TMPro
 {
     public struct TMP_LineInfo
     {
-        // Character indices count the visible text (tags left out), spaces and line breaks included.
-        public int characterCount, firstCharacterIndex, lastCharacterIndex, wordCount;
+        // Characters count the visible text (tags left out), spaces and line breaks included.
+        public int characterCount, wordCount;
     }
 
     public class TMP_TextInfo
     {
-        public int characterCount, lineCount;
+        public int lineCount;
         public TMP_LineInfo[] lineInfo = new TMP_LineInfo[0];
     }
 
@@ -26,23 +26,18 @@ namespace TMPro
         public string text { get => textValue; set { textValue = value ?? ""; SetVerticesDirty(); } }
         public void SetText(string sourceText) => text = sourceText;
         public float fontSize { get; set; } = 36f;
-        public bool enableWordWrapping { get; set; } = true;
 
-        private float WrapWidth => enableWordWrapping && rectTransform != null ? rectTransform.rect.width : 0f;
+        private float WrapWidth => rectTransform != null ? rectTransform.rect.width : 0f;
 
         // Always the layout of the current text and rect.
         public TMP_TextInfo textInfo
         {
             get
             {
-                List<TextLayout.Line> lines = TextLayout.Lay(textValue, fontSize, WrapWidth, out int chars);
-                var info = new TMP_TextInfo { characterCount = chars, lineCount = lines.Count, lineInfo = new TMP_LineInfo[lines.Count] };
+                List<TextLayout.Line> lines = TextLayout.Lay(textValue, fontSize, WrapWidth);
+                var info = new TMP_TextInfo { lineCount = lines.Count, lineInfo = new TMP_LineInfo[lines.Count] };
                 for (int i = 0; i < lines.Count; i++)
-                    info.lineInfo[i] = new TMP_LineInfo
-                    {
-                        characterCount = lines[i].count, firstCharacterIndex = lines[i].first,
-                        lastCharacterIndex = lines[i].first + lines[i].count - 1, wordCount = lines[i].words,
-                    };
+                    info.lineInfo[i] = new TMP_LineInfo { characterCount = lines[i].count, wordCount = lines[i].words };
                 return info;
             }
         }
@@ -50,7 +45,7 @@ namespace TMPro
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) => verticesDirty = false;
 
         // Width unwrapped (widest line); height wrapped at the rect's width.
-        public float preferredWidth => TextLayout.Width(TextLayout.Lay(textValue, fontSize, 0f, out _));
-        public float preferredHeight => TextLayout.Height(TextLayout.Lay(textValue, fontSize, WrapWidth, out _), fontSize);
+        public float preferredWidth => TextLayout.Width(TextLayout.Lay(textValue, fontSize, 0f));
+        public float preferredHeight => TextLayout.Height(TextLayout.Lay(textValue, fontSize, WrapWidth), fontSize);
     }
 }

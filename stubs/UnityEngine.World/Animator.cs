@@ -5,13 +5,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Trigger = 9 }
 
     public class AnimatorControllerParameter
     {
         public string name { get; set; } = "";
         public AnimatorControllerParameterType type { get; set; }
-        public int nameHash => Animator.StringToHash(name);
     }
 
     public class RuntimeAnimatorController : Object
@@ -42,21 +41,12 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool value) => Set(StringToHash(name), value ? 1 : 0);
-        public void SetBool(int id, bool value) => Set(id, value ? 1 : 0);
         public bool GetBool(string name) => Get(StringToHash(name)) != 0;
-        public bool GetBool(int id) => Get(id) != 0;
         public void SetFloat(string name, float value) => Set(StringToHash(name), value);
-        public void SetFloat(int id, float value) => Set(id, value);
-        public float GetFloat(string name) => Get(StringToHash(name));
-        public float GetFloat(int id) => Get(id);
         public void SetInteger(string name, int value) => Set(StringToHash(name), value);
-        public void SetInteger(int id, int value) => Set(id, value);
         public int GetInteger(string name) => (int)Get(StringToHash(name));
-        public int GetInteger(int id) => (int)Get(id);
         public void SetTrigger(string name) => Set(StringToHash(name), 1);
         public void SetTrigger(int id) => Set(id, 1);
-        public void ResetTrigger(string name) => Set(StringToHash(name), 0);
-        public void ResetTrigger(int id) => Set(id, 0);
 
         /// <summary>Rebinding resets the parameters to their defaults.</summary>
         public void Rebind() => values.Clear();

@@ -8,12 +8,11 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            => new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     public class AudioSource : Behaviour
@@ -23,7 +22,6 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get => volumeValue; set => volumeValue = Mathf.Clamp01(value); }
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool isPlaying => playing || oneShotLeft > 0;
         public float time { get => clip ? position : 0f; set => position = clip ? Mathf.Clamp(value, 0f, clip.length) : 0f; }
@@ -40,7 +38,7 @@ namespace UnityEngine
 
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
-            if (clip && isActiveAndEnabled) oneShotLeft = Math.Max(oneShotLeft, clip.length / Math.Max(Math.Abs(pitch), 1e-3f));
+            if (clip && isActiveAndEnabled) oneShotLeft = Math.Max(oneShotLeft, clip.length);
         }
 
         private void OnDisable() { Stop(); oneShotLeft = 0; }
@@ -48,7 +46,7 @@ namespace UnityEngine
         // Audio runs in real time, so a paused game (timeScale 0) keeps its music going.
         private void Update()
         {
-            float dt = Time.unscaledDeltaTime * Math.Abs(pitch);
+            float dt = Time.unscaledDeltaTime;
             oneShotLeft = Math.Max(0f, oneShotLeft - dt);
             if (!playing) return;
             if (!clip) { Stop(); return; }

@@ -3,11 +3,6 @@ namespace UnityEngine.PostProcessing
 {
     public static class GraphicsUtils
     {
-        public static void Destroy(Object obj)
-        {
-            if (obj == null) return;
-            if (Application.isPlaying) Object.Destroy(obj);
-            else Object.DestroyImmediate(obj);
-        }
+        public static void Destroy(Object obj) => Object.Destroy(obj);
     }
 }

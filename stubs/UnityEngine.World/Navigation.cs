@@ -8,10 +8,7 @@ namespace UnityEngine.AI
         private bool hasTarget;
 
         public float speed { get; set; } = 3.5f;
-        public float stoppingDistance { get; set; }
-        public bool isStopped { get; set; }
-        public Vector3 destination { get => hasTarget ? target : transform.position; set => SetDestination(value); }
-        public float remainingDistance => hasTarget ? Vector3.Distance(transform.position, target) : 0f;
+        public Vector3 destination => hasTarget ? target : transform.position;
 
         public bool SetDestination(Vector3 target)
         {
@@ -24,8 +21,8 @@ namespace UnityEngine.AI
 
         private void Update()
         {
-            if (!hasTarget || isStopped) return;
-            float left = remainingDistance - stoppingDistance;
+            if (!hasTarget) return;
+            float left = Vector3.Distance(transform.position, target);
             if (left > 0) transform.position = Vector3.MoveTowards(transform.position, target, Mathf.Min(speed * Time.deltaTime, left));
         }
     }

@@ -7,12 +7,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+    public enum CollisionFlags { None = 0, Below = 4 }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
         /// <summary>True if the ray meets a collider's bounds within maxDistance (a ray starting inside a collider does not hit it).</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
@@ -27,7 +26,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public Bounds bounds => PhysicsWorld.WorldBox(transform, LocalCenter, LocalSize);
         internal virtual Vector3 LocalCenter => Vector3.zero;
         internal virtual Vector3 LocalSize => Vector3.zero;
@@ -35,31 +33,14 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
-        internal override Vector3 LocalCenter => center;
         internal override Vector3 LocalSize => size;
     }
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override Vector3 LocalCenter => center;
+        public float radius { get; } = 0.5f;
         internal override Vector3 LocalSize => Vector3.one * (2 * radius);
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-        internal override Vector3 LocalCenter => center;
-        internal override Vector3 LocalSize
-        {
-            get { Vector3 s = Vector3.one * (2 * radius); s[direction] = Math.Max(height, 2 * radius); return s; }
-        }
     }
 
     public class MeshCollider : Collider
@@ -72,12 +53,9 @@ namespace UnityEngine
 
     public class CharacterController : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
+        public float height { get; } = 2f;
         public bool isGrounded { get; private set; }
-        internal override Vector3 LocalCenter => center;
-        internal override Vector3 LocalSize => new Vector3(2 * radius, Math.Max(height, 2 * radius), 2 * radius);
+        internal override Vector3 LocalSize => new Vector3(1f, height, 1f);
 
         /// <summary>Moves the transform; a downward move stops on the top of a non-trigger collider below.</summary>
         public CollisionFlags Move(Vector3 motion)
@@ -97,25 +75,19 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
-        public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
     }
 
     public class Collision
     {
-        internal Collision(Collider other) { collider = other; gameObject = other.gameObject; }
-        public Collider collider { get; }
+        internal Collision(Collider other) { gameObject = other.gameObject; }
         public GameObject gameObject { get; }
-        public Transform transform => collider.transform;
-        public Rigidbody rigidbody => collider.attachedRigidbody;
     }
 
     public class Collider2D : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
-        public Bounds bounds => PhysicsWorld.WorldBox(transform, new Vector3(offset.x, offset.y, 0), LocalSize);
+        public Bounds bounds => PhysicsWorld.WorldBox(transform, Vector3.zero, LocalSize);
         internal virtual Vector3 LocalSize => Vector3.zero;
     }
 
@@ -133,17 +105,13 @@ namespace UnityEngine
 
     public class CapsuleCollider2D : Collider2D
     {
-        public Vector2 size { get; set; } = new Vector2(0.5f, 1f);
-        internal override Vector3 LocalSize => new Vector3(size.x, size.y, 0);
+        internal override Vector3 LocalSize => new Vector3(0.5f, 1f, 0);
     }
 
     public class Collision2D
     {
-        internal Collision2D(Collider2D other, Collider2D self) { collider = other; otherCollider = self; gameObject = other.gameObject; }
-        public Collider2D collider { get; }
-        public Collider2D otherCollider { get; }
+        internal Collision2D(Collider2D other) { gameObject = other.gameObject; }
         public GameObject gameObject { get; }
-        public Transform transform => collider.transform;
     }
 
     /// <summary>The core runs FixedStep after each fixed step's FixedUpdate: bodies move, then overlaps start and end.</summary>
@@ -152,7 +120,11 @@ namespace UnityEngine
         private sealed class Contact { public (int, int) key; public Component a, b; public bool trigger, is2D; }
         private static readonly Dictionary<(int, int), Contact> contacts = new Dictionary<(int, int), Contact>();
 
-        static PhysicsWorld() => StandIn.OnReset += () => { contacts.Clear(); Physics.gravity = new Vector3(0, -9.81f, 0); };
+        private static readonly Vector3 gravity = new Vector3(0, -9.81f, 0);
+
+        static PhysicsWorld() => StandIn.OnReset += contacts.Clear;
+
+        private static Rigidbody Body(Collider c) => c.GetComponentInParent<Rigidbody>();
 
         internal static IEnumerable<T> Live<T>() where T : Component
             => Object.FindObjectsOfType<T>().Where(c => c is Collider c3 ? c3.enabled : !(c is Collider2D c2) || c2.enabled);
@@ -204,18 +176,17 @@ namespace UnityEngine
             float dt = Time.fixedDeltaTime;
             foreach (Rigidbody rb in Live<Rigidbody>())
             {
-                if (rb.isKinematic) continue;
-                if (rb.useGravity) rb.velocity += Physics.gravity * dt;
-                Collider[] own = rb.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger && c.attachedRigidbody == rb).ToArray();
+                rb.velocity += gravity * dt;
+                Collider[] own = rb.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger && Body(c) == rb).ToArray();
                 Bounds[] before = own.Select(c => c.bounds).ToArray();
                 rb.transform.position += rb.velocity * dt;
                 if (rb.velocity.y >= 0) continue;
                 float lift = 0;
                 for (int i = 0; i < own.Length; i++)
-                    if (GroundBelow(before[i], own[i].bounds, c => c.attachedRigidbody == rb) is float top) lift = Math.Max(lift, top - own[i].bounds.min.y);
+                    if (GroundBelow(before[i], own[i].bounds, c => Body(c) == rb) is float top) lift = Math.Max(lift, top - own[i].bounds.min.y);
                 if (lift > 0) { rb.transform.position += new Vector3(0, lift, 0); rb.velocity = new Vector3(rb.velocity.x, 0, rb.velocity.z); }
             }
-            var all = Live<Collider>().Select(c => (c: (Component)c, b: c.bounds, trig: c.isTrigger, body: (Object)c.attachedRigidbody))
+            var all = Live<Collider>().Select(c => (c: (Component)c, b: c.bounds, trig: c.isTrigger, body: (Object)Body(c)))
                 .Concat(Live<Collider2D>().Select(c => (c: (Component)c, b: c.bounds, trig: c.isTrigger, body: (Object)null))).ToList();
             UpdateContacts(all);
         }
@@ -258,8 +229,8 @@ namespace UnityEngine
                 }
                 else if (c.is2D)
                 {
-                    Send(c.a, "OnCollisionEnter2D", new Collision2D((Collider2D)c.b, (Collider2D)c.a));
-                    Send(c.b, "OnCollisionEnter2D", new Collision2D((Collider2D)c.a, (Collider2D)c.b));
+                    Send(c.a, "OnCollisionEnter2D", new Collision2D((Collider2D)c.b));
+                    Send(c.b, "OnCollisionEnter2D", new Collision2D((Collider2D)c.a));
                 }
                 else
                 {

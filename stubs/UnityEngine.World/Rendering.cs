@@ -30,8 +30,7 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Material(Shader shader) { this.shader = shader; }
-        public Shader shader { get; set; }
+        public Material(Shader shader) { }
     }
 
     public sealed class MaterialPropertyBlock
@@ -39,23 +38,14 @@ namespace UnityEngine
         private readonly Dictionary<int, object> values = new Dictionary<int, object>();
 
         public bool isEmpty => values.Count == 0;
-        public void Clear() => values.Clear();
         public void SetFloat(int id, float value) => values[id] = value;
-        public void SetFloat(string name, float value) => values[NameIds.Of(name)] = value;
         public void SetInt(int id, int value) => values[id] = (float)value;
-        public void SetInt(string name, int value) => values[NameIds.Of(name)] = (float)value;
         public void SetColor(int id, Color value) => values[id] = value;
-        public void SetColor(string name, Color value) => values[NameIds.Of(name)] = value;
         public void SetTexture(int id, Texture value) => values[id] = value;
-        public void SetTexture(string name, Texture value) => values[NameIds.Of(name)] = value;
-        public float GetFloat(int id) => values.TryGetValue(id, out object v) && v is float f ? f : 0f;
-        public float GetFloat(string name) => GetFloat(NameIds.Of(name));
-        public int GetInt(int id) => (int)GetFloat(id);
+        public float GetFloat(string name) => values.TryGetValue(NameIds.Of(name), out object v) && v is float f ? f : 0f;
         public int GetInt(string name) => (int)GetFloat(name);
-        public Color GetColor(int id) => values.TryGetValue(id, out object v) && v is Color c ? c : default;
-        public Color GetColor(string name) => GetColor(NameIds.Of(name));
-        public Texture GetTexture(int id) => values.TryGetValue(id, out object v) ? v as Texture : null;
-        public Texture GetTexture(string name) => GetTexture(NameIds.Of(name));
+        public Color GetColor(string name) => values.TryGetValue(NameIds.Of(name), out object v) && v is Color c ? c : default;
+        public Texture GetTexture(string name) => values.TryGetValue(NameIds.Of(name), out object v) ? v as Texture : null;
 
         internal List<KeyValuePair<int, object>> Copy() => values.ToList();
         internal void Load(IEnumerable<KeyValuePair<int, object>> from) { values.Clear(); foreach (var kv in from) values[kv.Key] = kv.Value; }
@@ -87,7 +77,6 @@ namespace UnityEngine
         public float endWidth { get; set; } = 1f;
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
@@ -137,7 +126,7 @@ namespace UnityEngine
         }
     }
 
-    public enum TransparencySortMode { Default, Perspective, Orthographic, CustomAxis }
+    public enum TransparencySortMode { Orthographic = 2 }
 
     public class Camera : Behaviour
     {
@@ -152,10 +141,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        static Screen() => StandIn.OnReset += () => SetResolution(1920, 1080, true);
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; }
+        public static int width => 1920;
+        public static int height => 1080;
     }
 
     public static class RenderSettings

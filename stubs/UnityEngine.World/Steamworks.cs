@@ -22,7 +22,7 @@ namespace Steamworks
         {
             clientRunning = true;
             unlocked.Clear();
-            foreach (Achievement a in achievements) unlocked[a.Identifier] = a.initialState;
+            foreach (Achievement a in achievements) unlocked[a.Identifier] = false;
         }
 
         public static void Init(uint appid, bool asyncCallbacks = true)
@@ -46,10 +46,8 @@ namespace Steamworks.Data
 {
     public struct Achievement
     {
-        internal readonly bool initialState;
-
-        /// <summary>An achievement of the store's list (for StandInClientRunning), locked unless `achieved`.</summary>
-        public Achievement(string identifier, bool achieved = false) { Identifier = identifier; initialState = achieved; }
+        /// <summary>An achievement of the store's list (for StandInClientRunning), locked at first.</summary>
+        public Achievement(string identifier) { Identifier = identifier; }
 
         public string Identifier { get; }
         public bool State => SteamClient.unlocked.TryGetValue(Identifier ?? "", out bool s) && s;
@@ -60,7 +58,5 @@ namespace Steamworks.Data
             SteamClient.unlocked[Identifier] = true;
             return true;
         }
-
-        public override string ToString() => Identifier;
     }
 }

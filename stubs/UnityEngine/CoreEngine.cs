@@ -156,7 +156,7 @@ namespace UnityEngine
             {
                 if (c is Transform) return;
                 Disable(c);
-                if (c is MonoBehaviour mb) StopCoroutines(mb, null);
+                if (c is MonoBehaviour mb) StopCoroutines(mb);
                 if (c.awoken) Call(c, "OnDestroy", null);
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
@@ -170,17 +170,17 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine { owner = owner, root = routine };
+            var c = new Coroutine { owner = owner };
             c.stack.Push(routine);
             coroutines.Add(c);
             Advance(c);
             return c;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine c in coroutines)
-                if (c.owner == (object)owner && (routine == null || c.root == routine)) c.done = true;
+                if (c.owner == (object)owner) c.done = true;
         }
 
         private static void StopCoroutinesOf(GameObject go)
@@ -268,7 +268,7 @@ namespace UnityEngine
             SceneManager.ProcessOperations();
             RunStarts();
             Time.fixedAccumulator += Time.deltaTime;
-            while (Time.fixedAccumulator >= Time.fixedDeltaTime - 1e-6f && Time.fixedDeltaTime > 0)
+            while (Time.fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
             {
                 Time.fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedStep = true;
@@ -341,7 +341,7 @@ namespace UnityEngine
             else if (parent != null)
             {
                 Vector3 pos = rt.localPosition;
-                Quaternion rot = rt.localRotation;
+                Quaternion rot = rt.rotation;
                 rt.parentRef = parent;
                 parent.childList.Add(rt);
                 if (worldSpace) { rt.position = pos; rt.rotation = rot; }
@@ -413,7 +413,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitFor;
         internal int yieldFrame;
@@ -430,12 +429,9 @@ namespace UnityEngine
     public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
+    public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
     }
 
     public class WaitForSecondsRealtime : CustomYieldInstruction
@@ -448,10 +444,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
 
     public static class Time
@@ -459,14 +451,13 @@ namespace UnityEngine
         public const float FrameStep = 1f / 60f;
         internal static float fixedAccumulator;
         internal static bool inFixedStep;
-        private static float fixedStep = 0.02f;
         public static float time { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float unscaledDeltaTime => FrameStep;
-        public static float deltaTime => inFixedStep ? fixedStep : FrameStep * timeScale;
-        public static float fixedDeltaTime { get => fixedStep; set => fixedStep = value; }
+        public static float deltaTime => inFixedStep ? fixedDeltaTime : FrameStep * timeScale;
+        public static float fixedDeltaTime => 0.02f;
 
         internal static void BeginFrame()
         {
@@ -480,7 +471,6 @@ namespace UnityEngine
             time = realtimeSinceStartup = fixedAccumulator = 0;
             frameCount = 0;
             timeScale = 1;
-            fixedStep = 0.02f;
             inFixedStep = false;
         }
     }

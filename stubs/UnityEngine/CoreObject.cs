@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { DontSave = 52 }
 
     public class Object
     {
@@ -37,20 +37,14 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => instanceId;
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null, false, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent, false, null);
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
             => (T)Engine.Instantiate(original, parent, instantiateInWorldSpace, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-            => (T)Engine.Instantiate(original, null, false, (position, rotation));
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
             => (T)Engine.Instantiate(original, parent, false, (position, rotation));
-        public static Object Instantiate(Object original) => Engine.Instantiate(original, null, false, null);
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) { if (obj) Engine.QueueDestroy(obj, t); }
+        public static void Destroy(Object obj) { if (obj) Engine.QueueDestroy(obj, 0f); }
         public static void DestroyImmediate(Object obj) { if (obj) Engine.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -59,7 +53,6 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
         public static Object[] FindObjectsOfType(Type type)
@@ -113,7 +106,6 @@ namespace UnityEngine
             }
         }
 
-        public Scene scene => SceneManager.SceneByHandle(transformRef.root.gameObject.sceneHandle);
         public bool CompareTag(string tag) => this.tag == tag;
 
         public void SetActive(bool value)
@@ -140,7 +132,7 @@ namespace UnityEngine
             }
             components.Add(c);
             foreach (RequireComponent r in type.GetCustomAttributes<RequireComponent>(true))
-                foreach (Type need in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                foreach (Type need in new[] { r.m_Type0, r.m_Type1 })
                     if (need != null && GetComponent(need) == null) AddComponent(need);
             if (!isAsset && Engine.deferDepth == 0 && activeInHierarchy) Engine.Awaken(c);
             return c;
@@ -150,7 +142,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
@@ -209,8 +200,6 @@ namespace UnityEngine
         public string tag { get => gameObjectRef.tag; set => gameObjectRef.tag = value; }
         public bool CompareTag(string tag) => gameObjectRef.CompareTag(tag);
         public T GetComponent<T>() => gameObjectRef.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObjectRef.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObjectRef.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObjectRef.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObjectRef.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObjectRef.GetComponentInChildren<T>(includeInactive);
@@ -250,8 +239,7 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, routine);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
+        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object

@@ -15,7 +15,6 @@ namespace UnityEngine.SceneManagement
         internal int handle;
         public string name { get; internal set; }
         public bool isLoaded => SceneManager.loaded.Contains(this);
-        public int buildIndex => -1;
         public bool IsValid() => handle != 0;
         public GameObject[] GetRootGameObjects()
         {
@@ -51,13 +50,11 @@ namespace UnityEngine.SceneManagement
         }
 
         internal static Scene SceneForNewObjects() => loading.IsValid() ? loading : active;
-        internal static Scene SceneByHandle(int handle) => handle == -1 ? dontDestroyScene : loaded.FirstOrDefault(s => s.handle == handle);
 
         public static Scene GetActiveScene() => active;
         public static Scene GetSceneByName(string name) => loaded.FirstOrDefault(s => s.name == name);
 
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
+        public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
@@ -73,8 +70,6 @@ namespace UnityEngine.SceneManagement
             operations.Add((sceneName, LoadSceneMode.Single, true, op));
             return op;
         }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene.name);
 
         private static void Unload(Scene scene)
         {
@@ -98,7 +93,7 @@ namespace UnityEngine.SceneManagement
                         Unload(scene);
                         if (active == scene) active = loaded.FirstOrDefault();
                     }
-                    op.Complete();
+                    op.isDone = true;
                     continue;
                 }
                 if (mode == LoadSceneMode.Single)
@@ -114,7 +109,7 @@ namespace UnityEngine.SceneManagement
                 }
                 finally { loading = default; }
                 sceneLoaded?.Invoke(newScene, mode);
-                op.Complete();
+                op.isDone = true;
             }
         }
     }
@@ -129,22 +124,17 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    public class Texture : Object
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-    }
+    public class Texture : Object { }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
         public static Texture2D blackTexture { get; } = new Texture2D(4, 4) { name = "UnityBlack" };
     }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; set; }
-        public Rect rect => new Rect(0, 0, texture?.width ?? 0, texture?.height ?? 0);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = texture?.name };
     }
 
@@ -184,7 +174,6 @@ namespace UnityEngine
         }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type type)
         {
@@ -220,7 +209,7 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Application
     {
@@ -232,7 +221,6 @@ namespace UnityEngine
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
         public static string persistentDataPath { get; internal set; } = DefaultFolder("persistent");
         public static string temporaryCachePath { get; internal set; } = DefaultFolder("cache");
-        public static bool isPlaying => true;
 
         private static string DefaultFolder(string kind)
         {
@@ -276,8 +264,7 @@ namespace UnityEngine
             }
         }
 
-        private static void Set(string key, object value) { Values[key] = value; Save(); }
-        public static void Save() => System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(Values));
+        private static void Set(string key, object value) { Values[key] = value; System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(Values)); }
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
@@ -298,13 +285,9 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
     }
 }
