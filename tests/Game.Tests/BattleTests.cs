@@ -113,8 +113,7 @@ namespace Game.Tests
             StartInLevel(battleDuration: 3f);
             Singleton<SceneChangeManager>.Instance.EnterDialogBattle("clerk", "first");
             Assert.True(StandIn.RunUntil(() => Shown() != null, 600));
-            StandIn.Press("ToggleEasyDB");
-            StandIn.Step();
+            Press("ToggleEasyDB");
             Assert.Equal(1, PlayerPrefs.GetInt("EasyDB"));
             Assert.True(((TextMeshProUGUI)StandIn.Get(Object.FindObjectOfType<BattleManager>(), "easyBattleText")).enabled);
             Submit(2);
@@ -237,11 +236,7 @@ namespace Game.Tests
 
         private static void Submit(int times = 1)
         {
-            for (int i = 0; i < times; i++)
-            {
-                StandIn.Press("Submit");
-                StandIn.Step(5);
-            }
+            for (int i = 0; i < times; i++) Press("Submit", 5);
         }
 
         private static string Text(string key) => LocalizationManager.Instance.GetText(key);

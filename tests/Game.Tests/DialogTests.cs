@@ -114,11 +114,7 @@ namespace Game.Tests
             ui.Input.State = InputState.Dialog;
         }
 
-        private void Submit(string button = "Submit")
-        {
-            StandIn.Press(button);
-            StandIn.Step();
-        }
+        private static void Submit(string button = "Submit") => Press(button);
 
         private int Symbol => ui.ContinueSymbol.GetComponent<Animator>().GetInteger("SymbolType");
 

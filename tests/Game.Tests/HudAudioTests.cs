@@ -75,8 +75,7 @@ namespace Game.Tests
             var xbox = UIResourceManager.Instance.ControlVisuals[InputType.Xbox];
             Assert.Same(xbox.GetSprite("Take"), SpriteIn(Button(ControlKey.Take)));
 
-            StandIn.Press("SwitchControls");
-            StandIn.Step();
+            Press("SwitchControls");
             Assert.Equal(InputType.Keyboard, OnScreenControls.CurrentInputType);
             Assert.Equal(1, PlayerPrefs.GetInt("InputType"));
             Assert.Same(UIResourceManager.Instance.ControlVisuals[InputType.Keyboard].GetSprite("Take"), SpriteIn(Button(ControlKey.Take)));
@@ -173,8 +172,7 @@ namespace Game.Tests
             Move(1);
             Assert.Equal(3, at);
             Assert.Equal(entries[3].transform.position.y, marker.transform.position.y);
-            StandIn.Press("Submit");
-            StandIn.Step();
+            Press("Submit");
             Assert.Equal(3, submitted);
         }
 

@@ -35,12 +35,6 @@ namespace Game.Tests
         private static bool Run(string id, ActionType action, bool fallback = true)
             => InteractionManager.Instance.HandleInteraction(id, action, fallback);
 
-        private static void Press(string button)
-        {
-            StandIn.Press(button);
-            StandIn.Step(2);
-        }
-
         [Fact]
         public void An_interaction_shows_its_lines_applies_defines_and_gives_input_back_to_the_player()
         {
@@ -50,12 +44,12 @@ namespace Game.Tests
             Assert.Equal("Ugh... where am I?", ui.Text.text);
             Assert.Equal("Pat", state.GetStringValue("ia/player/name"));
 
-            Press("Submit");
+            Press("Submit", 2);
             Assert.Equal("Pull yourself together, Pat. Headlamp off, let's go.", ui.Text.text);
             Assert.True(state.GetFlagValue("ia/player/headlamp_off"));
             Assert.Equal("bgm_maintheme", Singleton<AudioManager>.Instance.currentSong);
 
-            Press("Submit");
+            Press("Submit", 2);
             Assert.False(InteractionManager.Instance.ActiveInteraction);
             Assert.Equal(InputState.Player, ui.Input.State);
             Assert.False(ui.Text.gameObject.activeInHierarchy);
@@ -66,7 +60,7 @@ namespace Game.Tests
         {
             Run("clerk", ActionType.Interact);
             Assert.Equal("0075E4", ColorUtility.ToHtmlStringRGB(ui.Speaker.color));
-            Press("Submit");
+            Press("Submit", 2);
             Assert.Equal("What do you want?", ui.Text.text);
             Assert.True(ui.Choices.activeSelf);
             Assert.Equal((int)ContinueSymbolType.Choice, ui.ContinueSymbol.GetComponent<Animator>().GetInteger("SymbolType"));
@@ -75,16 +69,16 @@ namespace Game.Tests
             StandIn.SetAxis("Vertical", -1);
             StandIn.Step();
             StandIn.SetAxis("Vertical", 0);
-            Press("Submit");
+            Press("Submit", 2);
             Assert.False(ui.Choices.activeSelf);
             Assert.Equal("Never mind. Goodbye.", ui.Text.text);
 
-            Press("Submit");
+            Press("Submit", 2);
             Assert.Equal(InputState.Player, ui.Input.State);
 
             // Talked to again: the press that turns the page to the menu picks nothing.
             Run("clerk", ActionType.Interact);
-            Press("Submit");
+            Press("Submit", 2);
             Assert.True(ui.Choices.activeSelf);
             for (int step = 0; step < 2; step++)
             {
@@ -93,7 +87,7 @@ namespace Game.Tests
                 StandIn.SetAxis("Vertical", 0);
                 StandIn.Step(10);
             }
-            Press("Submit");
+            Press("Submit", 2);
             Assert.Equal("I need a form, please.", ui.Text.text);
             Assert.Equal(1, state.GetCounterValue("ia/clerk/asked"));
         }
@@ -105,13 +99,13 @@ namespace Game.Tests
             state.SetCounterValue("ia/clerk/asked", _ => 2);
             Run("clerk", ActionType.Interact);
             Assert.Equal("You again? That makes 2 questions.", ui.Text.text);
-            Press("Submit");
+            Press("Submit", 2);
             Assert.Equal("What do you want?", ui.Text.text);
 
             InteractionManager.Instance.AbortInteraction();
             Run("clerk", ActionType.Look);
             Assert.Equal("A tired clerk behind a desk. Let's talk.", ui.Text.text);
-            Press("Submit");
+            Press("Submit", 2);
             Assert.Equal("You again? That makes 2 questions.", ui.Text.text);
         }
 
@@ -143,7 +137,7 @@ namespace Game.Tests
             Run("clerk", ActionType.Item);
             Assert.Equal("Coins for the form machine? Thank you.", ui.Text.text);
             Assert.True(state.GetFlagValue("itm/coins/used"));
-            Press("Submit");
+            Press("Submit", 2);
             Assert.Null(state.GetStringValue("tmp/using_item"));
 
             Run("clerk", ActionType.Item);
@@ -172,11 +166,11 @@ namespace Game.Tests
             Assert.True(state.GetFlagValue("ia/door$007/open"));
             Assert.False(state.GetFlagValue("ia/door/open"));
 
-            Press("Submit");
+            Press("Submit", 2);
             Assert.True(StandIn.RunUntil(() => black.alpha >= 1f, 120));
             Assert.True(StandIn.RunUntil(() => ui.Text.text == "Click. The door is open now." && effects.isPlaying, 5));
             Assert.True(StandIn.RunUntil(() => black.alpha <= 0f, 120));
-            Press("Submit");
+            Press("Submit", 2);
 
             Run("door$007", ActionType.Interact);
             Assert.Equal("The door is already open.", ui.Text.text);
@@ -204,12 +198,12 @@ namespace Game.Tests
             StandIn.Step();
 
             Run("clerk", ActionType.Interact);
-            Press("Submit");
-            Press("Submit");
+            Press("Submit", 2);
+            Press("Submit", 2);
             Assert.Equal("I need a form, please.", ui.Text.text);
             Assert.True(new Achievement("first_question").State);
             Assert.Equal(0, challenged);
-            Press("Submit");
+            Press("Submit", 2);
             Assert.Equal(1, challenged);
 
             InteractionManager.Instance.AbortInteraction();

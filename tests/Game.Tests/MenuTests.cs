@@ -236,17 +236,11 @@ namespace Game.Tests
             context.State = InputState.Player;
         }
 
-        void PressPause()
-        {
-            StandIn.Press("Pause");
-            StandIn.Step();
-        }
-
         [Fact]
         public void Pause_opens_the_pause_menu_and_Pause_or_Resume_closes_it()
         {
             StartPlaying();
-            PressPause();
+            Press("Pause");
             Assert.Equal(InputState.PauseMenu, context.State);
             Assert.Equal(0, Time.timeScale);
             Assert.True(pause.gameObject.activeSelf);
@@ -254,13 +248,13 @@ namespace Game.Tests
             Assert.Equal("No goal right now.", goal.text);
             Assert.False(loadCheckpoint.interactable);
 
-            PressPause();
+            Press("Pause");
             Assert.Equal(InputState.Player, context.State);
             Assert.Equal(1, Time.timeScale);
             Assert.False(pause.gameObject.activeSelf);
 
             GameState.Instance.SetStringValue("ia/player/goal", "goal/find_form");
-            PressPause();
+            Press("Pause");
             Assert.Equal("Get a form from the clerk.", goal.text);
             Click(resume, pause.ResumeGame);
             Assert.Equal(InputState.Player, context.State);
@@ -269,7 +263,7 @@ namespace Game.Tests
 
             // The input type toggled in the pause menu's settings swaps the HUD's visuals.
             var take = context.OnScreenControls.Controls[ControlKey.Take].GetComponentInChildren<Image>(true);
-            PressPause();
+            Press("Pause");
             Click(Btn("Settings"), pause.ShowSettings);
             Click(inputType, settings.ToggleInputType);
             Assert.Same(UIResourceManager.Instance.ControlVisuals[InputType.Keyboard].GetSprite("Take"), take.sprite);
@@ -281,7 +275,7 @@ namespace Game.Tests
             StartPlaying();
             GameState.Instance.CurrentScene = "Hallway";
             GameState.Instance.SetFlagValue("ia/test/saved", true);
-            PressPause();
+            Press("Pause");
             Click(Btn("Save"), pause.SaveGame);
             var saved = Parse<GameState>(File.ReadAllText(Path.Combine(DataFolder, "gameState.json")));
             Assert.Equal("Hallway", saved.CurrentScene);
@@ -295,7 +289,7 @@ namespace Game.Tests
             Assert.Equal(1, Time.timeScale);
             Assert.True(StandIn.RunUntil(() => context != null && context.State == InputState.Player, 300));
 
-            PressPause();
+            Press("Pause");
             Click(Btn("Menu"), pause.ReturnToMenu);
             Assert.Equal(1, Time.timeScale);
             Assert.True(Loaded("MainMenu"));

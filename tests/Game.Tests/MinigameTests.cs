@@ -381,8 +381,7 @@ namespace Game.Tests
             Assert.True(StandIn.RunUntil(() => Manager.State == InputState.Player, 600));
             Assert.True(Vector3.Distance(DogAt, Cell(2, 4)) <= 0.1f);
 
-            StandIn.Press("OpenItemList");
-            StandIn.Step();
+            Press("OpenItemList");
             Assert.Equal(InputState.None, Manager.State);
             Assert.True(StandIn.RunUntil(() => Manager.State == InputState.Player, 600));
             Assert.Equal(Cell(0, 4), DogAt);

@@ -43,6 +43,7 @@ namespace Game.Tests
 
         protected static bool Flag(string key) => GameState.Instance.GetFlagValue(key);
 
+
         protected static void Define(string key, bool value)
             => GameState.Instance.ExecuteDefines(new Definitions { flagDefinition = new Dictionary<string, bool> { [key] = value } });
 
@@ -199,12 +200,9 @@ namespace Game.Tests
             Assert.True(player.exclamationMark.enabled);
 
             // The lamp has no Interact: without fallback it passes, and the desk below takes it.
-            StandIn.Press("Interact");
-            StandIn.Step();
-            StandIn.Press("Look");
-            StandIn.Step();
-            StandIn.Press("Take");
-            StandIn.Step();
+            Press("Interact");
+            Press("Look");
+            Press("Take");
             Assert.True(Flag("ia/pw/desk_used") && Flag("ia/pw/lamp_seen") && Flag("ia/pw/lamp_taken"));
             Assert.Equal(InputState.Player, input.State);
 
@@ -228,8 +226,7 @@ namespace Game.Tests
             Assert.True(Outlined(shelf));
             Assert.False(Outlined(book));
 
-            StandIn.Press("Look");
-            StandIn.Step();
+            Press("Look");
             Assert.True(Flag("ia/pw/shelf_seen"));
             Assert.False(Flag("ia/pw/book_seen"));
         }
@@ -246,17 +243,14 @@ namespace Game.Tests
             Assert.Equal("Collect", take.text);
             Assert.False(player.exclamationMark.enabled);
 
-            StandIn.Press("Interact");
-            StandIn.Step();
-            StandIn.Press("Take");
-            StandIn.Step();
+            Press("Interact");
+            Press("Take");
             Assert.False(Flag("ia/pw/note_used"));
             Assert.Equal(1, GameState.Instance.GetCounterValue("ia/pw/note_taken"));
 
             StandIn.Build(() => Thing("pw_bin", player.transform.position));
             StandIn.Step();
-            StandIn.Press("Take");
-            StandIn.Step();
+            Press("Take");
             Assert.True(Flag("ia/pw/bin_taken"));
             Assert.Equal(1, GameState.Instance.GetCounterValue("ia/pw/note_taken"));
         }
@@ -276,16 +270,14 @@ namespace Game.Tests
             Define("itm/coins/collected", true);
             StandIn.Step();
 
-            StandIn.Press("OpenItemList");
-            StandIn.Step(2);
+            Press("OpenItemList", 2);
             Assert.Equal(InputState.Inventory, input.State);
             List<GameObject> rows = Rows(inventory);
             Assert.Equal(2, rows.Count);
             Assert.Null(rows[0].GetComponent<Image>().sprite);
             Assert.Equal("inv_coins", rows[1].GetComponent<Image>().sprite.name);
 
-            StandIn.Press("Submit");
-            StandIn.Step();
+            Press("Submit");
             Assert.True(Flag("ia/pw/vending_fed"));
             Assert.Null(GameState.Instance.GetStringValue("tmp/using_item"));
             Assert.Equal(InputState.Player, input.State);
@@ -294,10 +286,8 @@ namespace Game.Tests
             // Every item used up: Submit on the emptied list closes it.
             Define("itm/tape/used", true);
             Define("itm/coins/used", true);
-            StandIn.Press("OpenItemList");
-            StandIn.Step(2);
-            StandIn.Press("Submit");
-            StandIn.Step();
+            Press("OpenItemList", 2);
+            Press("Submit");
             Assert.Equal(InputState.Player, input.State);
         }
 
@@ -307,17 +297,13 @@ namespace Game.Tests
             Behave("tape", ("Look", "{\"#ia/pw/tape_seen\":true}"));
             BuildPlayerScene();
             Define("itm/tape/collected", true);
-            StandIn.Press("OpenItemList");
-            StandIn.Step(2);
-            StandIn.Press("Look");
-            StandIn.Step();
+            Press("OpenItemList", 2);
+            Press("Look");
             Assert.True(Flag("ia/pw/tape_seen"));
             Assert.Equal(InputState.Player, input.State);
 
-            StandIn.Press("OpenItemList");
-            StandIn.Step(2);
-            StandIn.Press("Cancel");
-            StandIn.Step();
+            Press("OpenItemList", 2);
+            Press("Cancel");
             Assert.Equal(InputState.Player, input.State);
             Assert.False(inventory.GetComponentInChildren<VerticalLayoutGroup>(true).gameObject.activeInHierarchy);
         }
@@ -353,8 +339,7 @@ namespace Game.Tests
             Define("skl/charm/learned", true);
             StandIn.Step();
 
-            StandIn.Press("OpenSkillList");
-            StandIn.Step(2);
+            Press("OpenSkillList", 2);
             Assert.Equal(InputState.SkillMenu, input.State);
             List<GameObject> rows = Rows(skills);
             Assert.Equal(8, rows.Count);
@@ -362,8 +347,7 @@ namespace Game.Tests
             Assert.Equal("Untagged", rows[0].tag);
             Assert.All(rows.Skip(1), row => Assert.Equal("NotSelectable", row.tag));
 
-            StandIn.Press("Submit");
-            StandIn.Step();
+            Press("Submit");
             Assert.True(Flag("ia/pw/plant_charmed"));
             Assert.True(player.GetComponent<Animator>().GetBool("Charm"));
             Assert.True(((AudioSource)StandIn.Get(audio, "effectAudioSource")).isPlaying);
@@ -613,8 +597,7 @@ namespace Game.Tests
         {
             Define("col/col_player_letter/collected", true);
             BuildPlayerScene();
-            StandIn.Press("Collectibles");
-            StandIn.Step(3);
+            Press("Collectibles", 3);
             Assert.Equal(InputState.CollectibleMenu, input.State);
             Assert.Equal(0f, Time.timeScale);
             var entries = collectibleMenu.GetComponentsInChildren<CollectibleMenuEntry>();
@@ -631,8 +614,7 @@ namespace Game.Tests
             Assert.Same(entries[1].gameObject, EventSystem.current.currentSelectedGameObject);
             Assert.Equal("You have not found this yet.", description.text);
 
-            StandIn.Press("Collectibles");
-            StandIn.Step();
+            Press("Collectibles");
             Assert.Equal(InputState.Player, input.State);
             Assert.Equal(1f, Time.timeScale);
             Assert.False(collectibleMenu.gameObject.activeSelf);

@@ -30,6 +30,13 @@ namespace Game.Tests
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
         }
 
+        /// <summary>Presses a button for one frame and runs the given number of frames.</summary>
+        protected static void Press(string button, int frames = 1)
+        {
+            StandIn.Press(button);
+            StandIn.Step(frames);
+        }
+
         /// <summary>Reads JSON through the game's own serializer, converters and processors.</summary>
         protected static T Parse<T>(string json)
         {
