@@ -39,6 +39,7 @@ public class LocalizedText : MonoBehaviour {
     }
 
     private TextMeshProUGUI FindTextComponent() {
-        return GetComponent<TextMeshProUGUI>() ?? GetComponentInChildren<TextMeshProUGUI>();
+        // GetComponentInChildren looks at this object first, so its own text still wins.
+        return GetComponentInChildren<TextMeshProUGUI>();
     }
 }

@@ -122,6 +122,7 @@ namespace Game.Tests
         public void A_dialog_line_shows_the_speaker_on_its_side_and_pages_three_lines_a_press()
         {
             int finished = 0;
+            StandIn.Set(ui.Left, "hideAnimator", null); // a portrait may have no hide animation
             ui.Controller.DisplayDialog(Notice, "player", true, callback: () => finished++);
 
             Assert.Equal("Ghost", ui.Speaker.text);
@@ -142,6 +143,10 @@ namespace Game.Tests
             Assert.Equal(1, finished);
             Submit();
             Assert.Equal(1, finished);
+
+            // The speaker panel drops colour tags and keeps the words around them.
+            ui.Controller.DisplayDialog(Notice, "The <color=#FF0000>red</color> clerk");
+            Assert.Equal("The Red Clerk", ui.Speaker.text);
         }
 
         [Fact]

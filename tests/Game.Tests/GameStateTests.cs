@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using BririRel.Serialization;
 using BririRel.Serialization.Schema;
 using BririRel.State;
+using FullSerializer;
 using Xunit;
 
 namespace Game.Tests
@@ -51,6 +53,19 @@ namespace Game.Tests
             Assert.True(state.CheckRequirementList(passes));
             Assert.False(state.CheckRequirementList(fails));
             Assert.True(state.CheckRequirementList(new List<Requirements>()));
+        }
+
+        [Fact]
+        public void Broken_definitions_and_interactions_fail_their_load_instead_of_throwing()
+        {
+            static fsResult Load<T>(string json)
+            {
+                object value = null;
+                return SerializationSystem.Serializer.TryDeserialize(fsJsonParser.Parse(json), typeof(T), ref value);
+            }
+
+            Assert.True(Load<Definitions>(@"{ ""+ia/test/coins"": ""+2.5"" }").Failed);
+            Assert.True(Load<Interaction>(@"{ ""root"": ""start"" }").Failed);
         }
     }
 }

@@ -179,6 +179,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Numbered_keys_take_the_number_after_the_id_only_and_this_keys_belong_to_the_interactable()
+        {
+            var door = Parse<InteractableBehavior>(@"{ ""interactableId"": ""door"", ""interactions"": { ""Interact"": { ""root"": ""a"",
+                ""interactionEntries"": { ""a"": { ""define"": { ""#$this/bolted"": true, ""#door_open"": true } } } } } }");
+            new InteractionTraverser(door.interactions[ActionType.Interact], "door", 7).TraverseInteraction();
+            Assert.True(state.GetFlagValue("ia/door$007/bolted"));
+            Assert.True(state.GetFlagValue("ia/door$007/door_open"));
+        }
+
+        [Fact]
         public void Entry_events_reach_the_listener_the_achievements_and_the_demo_end()
         {
             SteamClient.StandInClientRunning(new Achievement("first_question"));

@@ -30,12 +30,15 @@ namespace BririRel.DialogSystem
 
 			base.SetSpeaker(speakerId);
 
-			// Renaming the instance and rebinding lets hideAnimator bind to the new speaker under
-			// the fixed name "ActorSpeaker".
+			// Renaming the instance and rebinding lets hideAnimator, where there is one, bind to the
+			// new speaker under the fixed name "ActorSpeaker".
 			if (changedSpeaker && (ActorSpeaker != null))
 			{
 				ActorSpeaker.name = "ActorSpeaker";
-				hideAnimator.Rebind();
+				if (hideAnimator != null)
+				{
+					hideAnimator.Rebind();
+				}
 			}
 		}
 

@@ -298,8 +298,8 @@ namespace BririRel.DialogSystem
         }
 
         /// <summary>
-        /// Returns only the text inside hex color tags. Any text outside a tag pair is dropped, so
-        /// "a &lt;color=#FF0000&gt;b&lt;/color&gt; c" becomes "b".
+        /// Strips hex color tag pairs and keeps the text inside and around them, so
+        /// "a &lt;color=#FF0000&gt;b&lt;/color&gt; c" becomes "a b c".
         /// </summary>
         public static string RemoveColors(string text)
         {
@@ -309,10 +309,7 @@ namespace BririRel.DialogSystem
                 return text;
             }
 
-            return matches.Cast<Match>()
-                .Aggregate(new StringBuilder(),
-                    (builder, match) => builder.Append(match.Groups["Text"].Value))
-                .ToString();
+            return EnclosingColorAttributePattern.Replace(text, "${Text}");
         }
     }
 }

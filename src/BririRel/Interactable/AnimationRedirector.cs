@@ -18,17 +18,15 @@ namespace BririRel.Interactable
 
         public override bool Equals(object obj)
         {
-            // Casting any other type throws instead of returning false.
-            return Equals((AnimationRedirector) obj);
+            return Equals(obj as AnimationRedirector);
         }
 
         public override int GetHashCode()
         {
             unchecked
             {
-                // base.GetHashCode is per instance, so equal redirectors can still hash
-                // differently.
-                var hashCode = base.GetHashCode();
+                // Built from the three strings alone, so equal redirectors hash alike.
+                var hashCode = 0;
                 hashCode = (hashCode * 397) ^ (redirect != null ? redirect.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (target != null ? target.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (resolve != null ? resolve.GetHashCode() : 0);

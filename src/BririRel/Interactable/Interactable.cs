@@ -80,7 +80,10 @@ namespace BririRel.Interactable
             }
 
             // Uses the tracked player, which is null if exit comes without a recorded enter.
-            playerInTrigger.RemoveInfluencedInteractable(ID);
+            if (playerInTrigger != null)
+            {
+                playerInTrigger.RemoveInfluencedInteractable(ID);
+            }
 
             playerInTrigger = null;
 

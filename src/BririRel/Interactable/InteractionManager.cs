@@ -426,6 +426,9 @@ namespace BririRel.Interactable
                 }
             }
             
+            // A jump that found no interaction has closed this one already.
+            if (!ActiveInteraction) return;
+
             var displayableSimultaneousEntry = CurrentInteraction.TraverseInteraction();
     
             // The first fade call returns false without advancing. The Fade coroutine calls
@@ -478,7 +481,8 @@ namespace BririRel.Interactable
                     jumped = PrepareJump();
                     // After a jump, traversal goes straight on without re-running the previous
                     // entry's end handling.
-                    ContinueInteraction(false);
+                    if (jumped)
+                        ContinueInteraction(false);
                 }
                 if(!jumped)
                 {

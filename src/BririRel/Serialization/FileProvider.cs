@@ -104,7 +104,7 @@ namespace BririRel.Serialization
                 case LoadType.TextResource:
                     // Used only as a path. Reads of TextResource go through Resources, not this
                     // path.
-                    return Application.dataPath + "/Assets/Resources";
+                    return Application.dataPath + "/Resources";
                 case LoadType.TemporaryCache:
                     return Application.temporaryCachePath;
                 case LoadType.FromFileSystem:

@@ -65,7 +65,7 @@ namespace BririRel.State
         public int CompareTo(SkillEntry other)
         {
             if (other == null) return 1;
-            if (other.Order == -1) return -1;
+            if (other.Order == -1) return Order == -1 ? 0 : -1;
             if (Order == -1) return 1;
             return Order.CompareTo(other.Order);
         }

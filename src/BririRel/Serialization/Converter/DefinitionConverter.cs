@@ -86,8 +86,12 @@ namespace BririRel.Serialization.Converter
                     return fsResult.Fail($"No digit was found in {definitionData}");
                 }
 
-                // Throws on any non-digit after the first digit or on overflow.
-                definitionValue = int.Parse(stringData.Substring(numberStart));
+                // Any non-digit after the first digit, or an overflow, fails the result.
+                if (!int.TryParse(stringData.Substring(numberStart), out definitionValue))
+                {
+                    Debug.LogError($"No number was found in {definitionData}");
+                    return fsResult.Fail($"No number was found in {definitionData}");
+                }
                 if (numberStart > 0)
                     manipulation = stringData.Substring(0, numberStart);
             }

@@ -76,10 +76,8 @@ namespace BririRel.Serialization.Converter
 
             model.nextEntries = nextEntries;
 
-            // At this point model.dialogBattle has not been read yet, so this check sees its value
-            // from before.
             if (DeserializeMember(data, null, "defaultEntry", out model.defaultEntry).Succeeded
-                && !model.dialogBattle.IsNullOrEmpty() && !(hasChoice || hasNext))
+                && !model.defaultEntry.IsNullOrEmpty() && !(hasChoice || hasNext))
                 result += fsResult.Fail(
                     $"defaultEntry is defined but neither 'choices' nor 'nextEntries' contain elements");
 

@@ -24,9 +24,10 @@ namespace BririRel.Serialization.Converter
             result += DeserializeMember(data, null, "interactionEntries", out model.interactionEntries);
 
             // Each entry stores its own dictionary key, so an entry can be identified without its
-            // map. This throws if interactionEntries is null.
-            foreach (var interactionEntryPair in model.interactionEntries)
-                interactionEntryPair.Value.key = interactionEntryPair.Key;
+            // map. Without interactionEntries the result has already failed above.
+            if (model.interactionEntries != null)
+                foreach (var interactionEntryPair in model.interactionEntries)
+                    interactionEntryPair.Value.key = interactionEntryPair.Key;
 
             // The root must name one of the entries, otherwise the interaction has no starting
             // point.

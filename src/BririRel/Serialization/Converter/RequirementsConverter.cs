@@ -96,9 +96,13 @@ namespace BririRel.Serialization.Converter
                     return fsResult.Fail($"No digit was found in {stringData}");
                 }
 
-                // int.Parse throws on trailing non-digits or overflow, e.g. "3a". A sign before
+                // Trailing non-digits or an overflow, e.g. "3a", fail the result. A sign before
                 // the digits, as in "-3", counts as comparison text, not as part of the number.
-                comparisonValue = int.Parse(stringData.Substring(numberStart));
+                if (!int.TryParse(stringData.Substring(numberStart), out comparisonValue))
+                {
+                    Debug.LogError($"No number was found in {stringData}");
+                    return fsResult.Fail($"No number was found in {stringData}");
+                }
                 if (numberStart > 0)
                     comparison = stringData.Substring(0, numberStart);
             }

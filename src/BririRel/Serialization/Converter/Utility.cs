@@ -151,8 +151,8 @@ namespace BririRel.Serialization.Converter
             if (match.Success)
             {
                 if (match.Groups["interactableId"].Success) return unqualifiedKey;
-                // "$this/open" with interactableId "door" becomes "door/open".
-                if (match.Groups["autofill"].Success) return unqualifiedKey.Replace("$this", interactableId);
+                // "$this/open" with interactableId "door" becomes "ia/door/open", as "open" does.
+                if (match.Groups["autofill"].Success) return unqualifiedKey.Replace("$this", "ia/" + interactableId);
                 Debug.LogError("This case should NEVER happen!");
                 return unqualifiedKey;
             }
@@ -403,11 +403,11 @@ namespace BririRel.Serialization.Converter
         {
             var match = NumericInteractableVariableKeyPattern.Match(key);
 
-            // Replace acts on every occurrence of the id in the key, including the last segment
-            // when it contains the id.
+            // The number goes right after the id segment only; the prefix and the last segment
+            // stay as they are, even when they contain the id.
             return interactableId.Equals(match.Groups["interactableId"].Value)
-                ? key.Replace(match.Groups["interactableId"].Value,
-                    match.Groups["interactableId"].Value + $"${numericValue:D3}")
+                ? key.Insert(match.Groups["interactableId"].Index + match.Groups["interactableId"].Length,
+                    $"${numericValue:D3}")
                 : key;
         }
     }
