@@ -162,9 +162,7 @@ namespace BririRel
         /// </summary>
         public static TSource[] Shuffle<TSource>(this TSource[] array)
         {
-            // Reseeds the shared UnityEngine.Random state, so later Random calls anywhere follow
-            // from this seed.
-            UnityEngine.Random.InitState(System.DateTime.Now.GetHashCode());
+            // Draws from the shared UnityEngine.Random state, so a seed set elsewhere holds here.
             var n = array.Length;
             var elements = new TSource[n];
             // The shuffle works on a copy; the input array keeps its order.

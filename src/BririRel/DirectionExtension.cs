@@ -26,13 +26,11 @@ namespace BririRel
         {
             int resultingIndex = (int)direction + shiftBy;
             int amountDirections = enumValues.Length;
-            // Only results past the end are wrapped; a negative shift that goes below 0 indexes
-            // out of range.
-            if (resultingIndex >= amountDirections)
+            // Results past either end wrap around the four directions 1 to 4, skipping None at 0:
+            // Left (4) shifted by 1 gives Up (1), and Up shifted by -1 gives Left.
+            if (resultingIndex >= amountDirections || resultingIndex < 1)
             {
-                // With five values, 4 shifted by 1 gives 5, which wraps to 0 and then becomes 1,
-                // so index 0 is skipped.
-                resultingIndex %= amountDirections;
+                resultingIndex = ((resultingIndex - 1) % (amountDirections - 1) + amountDirections - 1) % (amountDirections - 1);
                 resultingIndex++; //Because Non-Direction
             }
 

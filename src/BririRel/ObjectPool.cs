@@ -35,7 +35,7 @@ namespace BririRel
             // Copies inherit the inactive state, so every pooled object starts inactive and
             // GetObject can find it.
             Prefab.SetActive(false);
-            for (int i = 0; i <= ObjectAmount; i++)
+            for (int i = 0; i < ObjectAmount; i++)
             {
                 objectPool.Add(Instantiate(Prefab, parent, true));
             }

@@ -137,7 +137,7 @@ namespace Game.Tests
             Assert.Equal(Color.red, new Color(popup[1].color.r, popup[1].color.g, popup[1].color.b));
             var shake = Object.FindObjectOfType<UIShake>();
             Assert.True(shake.Trauma > 0);
-            StandIn.Step(2);
+            StandIn.Step();
             Assert.NotEqual(Vector2.zero, ((RectTransform)shake.transform).anchoredPosition);
             Assert.True(StandIn.RunUntil(() => !popup[1].gameObject.activeSelf, 90));
         }
@@ -216,7 +216,9 @@ namespace Game.Tests
         public void PatternEnumerator_turns_each_step_by_its_shift_from_one_random_reference_direction()
         {
             var pattern = Parse<ProjectilePatternSpecification[]>(@"[ { ""type"": ""Deflectable"" }, { ""type"": ""Shootable"", ""directionShift"": 1 },
-                { ""type"": ""Random1"", ""directionShift"": 2 }, { ""type"": ""Random2"", ""directionShift"": 3 } ]");
+                { ""type"": ""Random1"", ""directionShift"": 2 }, { ""type"": ""Random2"", ""directionShift"": 3 },
+                { ""type"": ""Shy"", ""directionShift"": 5 }, { ""type"": ""Circle"", ""directionShift"": -1 } ]");
+            var shifts = new[] { 0, 1, 2, 3, 5, -1 };
             var clockwise = new[] { Direction.Up, Direction.Right, Direction.Down, Direction.Left };
             var references = new HashSet<Direction>();
             for (int seed = 0; seed < 200; seed++)
@@ -226,8 +228,14 @@ namespace Game.Tests
                 var directions = new List<Direction>();
                 while (steps.MoveNext()) directions.Add(steps.CurrentDirection);
                 int start = Array.IndexOf(clockwise, directions[0]);
-                Assert.Equal(Enumerable.Range(start, 4).Select(i => clockwise[i % 4]), directions);
+                Assert.Equal(shifts.Select(s => clockwise[(start + s + 4) % 4]), directions);
                 references.Add(directions[0]);
+
+                // The same seed gives the same pattern: shuffling keeps to the seeded random state.
+                Random.InitState(seed);
+                var again = new PatternEnumerator(pattern, new ObjectPool[4]);
+                again.MoveNext();
+                Assert.Equal(directions[0], again.CurrentDirection);
             }
             Assert.Equal(4, references.Count); // each of the four occurs as reference, None never
         }

@@ -187,7 +187,7 @@ namespace Game.Tests
             Assert.True(((ParticleSystem)StandIn.Get(Object.FindObjectOfType<RockCollider>(), "dustTrailParticleSystem")).isPlaying);
 
             Assert.True(StandIn.RunUntil(() => Bar(manager).Health == 2, 200));
-            Assert.True(shake.Trauma > 0);
+            Assert.True(shake.Trauma > 0.4f); // a direct hit shakes 1.5 times RockTraumator's maxTrauma 0.4, more than a near miss
             Assert.True(StandIn.RunUntil(() => Bar(manager).Health == 0, 600));
             Assert.True(StandIn.RunUntil(() => black.alpha >= 1, 120));
             Assert.True(StandIn.RunUntil(() => Manager.State == InputState.Player, 120));

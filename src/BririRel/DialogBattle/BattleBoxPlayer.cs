@@ -107,6 +107,7 @@ namespace BririRel.DialogBattle {
 			shield.SetActive(true);
 			cameraShake.Trauma = 0f;
 			sprite.color = Color.white;
+			bloodEffect.enabled = false;
 
 			if(shootingTimeoutRoutine != null) {
 				StopCoroutine(shootingTimeoutRoutine);

@@ -114,11 +114,12 @@ namespace BririRel.DialogBattle
                 }
                 else if(numBlacklists == dialogBattle.patternSelection.Length)
                 {
-                    // This indexes Difficulties with baseDifficulty, which stays null when the
-                    // base difficulty was not found above.
-                    basePatterns = DialogBattleDataManager.Instance.Difficulties[baseDifficulty].patterns.Keys.Except(
-                        dialogBattle.patternSelection.Select(s => s.Substring(1))
-                    ).ToArray();
+                    // Without a base difficulty there is nothing to blacklist from; the stages
+                    // then bring their own difficulties and patterns.
+                    if (baseDifficulty != null)
+                        basePatterns = DialogBattleDataManager.Instance.Difficulties[baseDifficulty].patterns.Keys.Except(
+                            dialogBattle.patternSelection.Select(s => s.Substring(1))
+                        ).ToArray();
                 }
                 else
                 {

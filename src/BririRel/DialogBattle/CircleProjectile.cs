@@ -160,9 +160,8 @@ namespace BririRel.DialogBattle
 
         public override float GetTimeLeft()
         {
-            // The time left is the remaining radius divided by the speed without the override
-            // multiplier, unlike FixedUpdate.
-            return Vector3.Distance(transform.position, CircleCollider.transform.position) / (Speed * SpeedMultiplier);
+            // The time left is the remaining radius divided by the closing speed FixedUpdate uses.
+            return Vector3.Distance(transform.position, CircleCollider.transform.position) / (Speed * SpeedMultiplier * SpeedMultiplierOverride);
         }
 
         private void CircleDestroyed()

@@ -20,8 +20,10 @@ namespace BririRel.DialogBattle {
         }
 
         private void OnCollisionEnter2D(Collision2D other) {
-            // Every hit starts a new recoil without stopping a running one, so overlapping hits
-            // run several coroutines.
+            // A new hit replaces a running recoil, so only one coroutine steps the shared speed.
+            if (runningCoroutine != null) {
+                StopCoroutine(runningCoroutine);
+            }
             runningCoroutine = StartCoroutine(PushBack());
         }
 

@@ -27,12 +27,12 @@ namespace BririRel.DialogBattle {
             for (; i < textComponents.Count; i++) {
                 textComponents[i].gameObject.SetActive(false);
             }
-            StartSelection();
+            StartSelection(defaultChoice);
         }
 
-        public void StartSelection() {
+        public void StartSelection(int defaultChoice = 0) {
             SelectionMarker.gameObject.SetActive(true);
-            StartCoroutine(SelectionMarker.PositionAfterLayoutFinish(0));
+            StartCoroutine(SelectionMarker.PositionAfterLayoutFinish(defaultChoice));
         }
 
         private void AddEntry(SelectionEntry skillEntryValues) {
