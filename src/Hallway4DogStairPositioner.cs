@@ -13,6 +13,11 @@ public class Hallway4DogStairPositioner : MonoBehaviour {
 
     private DogRepositioner dogPositioner;
 
+    /// <summary>
+    /// The state before the first of overlapping fades, given back by each of them at its end.
+    /// </summary>
+    private InputState previousState;
+
     private void Awake() {
         dogPositioner = GetComponent<DogRepositioner>();
     }
@@ -34,7 +39,9 @@ public class Hallway4DogStairPositioner : MonoBehaviour {
     /// returns only after fading back in.
     /// </summary>
     private IEnumerator FadeAndSwitchToBagMode() {
-        InputState previousState = InputStateManager.Instance.State;
+        if (InputStateManager.Instance.State != InputState.Animation) {
+            previousState = InputStateManager.Instance.State;
+        }
         InputStateManager.Instance.State = InputState.Animation;
         // The dog is moved, hidden and the flag set only once fully faded (to 1 over 0.75 s), so
         // the swap is not seen.
@@ -52,7 +59,9 @@ public class Hallway4DogStairPositioner : MonoBehaviour {
     /// Mirror of the bag switch, but the dog is reactivated without being moved.
     /// </summary>
     private IEnumerator FadeAndSwitchToRunningMode() {
-        InputState previousState = InputStateManager.Instance.State;
+        if (InputStateManager.Instance.State != InputState.Animation) {
+            previousState = InputStateManager.Instance.State;
+        }
         InputStateManager.Instance.State = InputState.Animation;
         yield return Singleton<SceneChangeManager>.Instance.CheckFadeRoutineAndStart(1f, 0.75f);
         dogPositioner.SetDogActive(true);

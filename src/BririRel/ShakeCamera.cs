@@ -23,17 +23,14 @@ namespace BririRel
         private void Update()
         {
             //Shake
-            if(ShakeEnabled && Trauma > 0)
+            if(ShakeEnabled && Trauma > float.Epsilon)
             {
-                // With trauma between 0 and float.Epsilon the rotation is reset and this frame
-                // skips the decline below.
-                if (Trauma <= float.Epsilon)
-                {
-                    SetToDefaultPosition();
-                    return;
-                }
-
                 ShakeAccordingToTrauma();
+            }
+            else
+            {
+                // With no trauma left, or shaking switched off, the rig goes back to rest.
+                SetToDefaultPosition();
             }
             //Stop shake
             Trauma -= shakeDecline * Time.deltaTime;
@@ -131,6 +128,7 @@ namespace BririRel
 
         protected virtual void SetToDefaultPosition()
         {
+            transform.position = Vector3.zero;
             Vector3 eulerAngles = shaked.eulerAngles;
             eulerAngles.z = 0;
             shaked.eulerAngles = eulerAngles;

@@ -132,6 +132,15 @@ namespace Game.Tests
             Manager.Player.transform.position = Stairs;
             Assert.True(StandIn.RunUntil(() => !GameState.Instance.GetFlagValue("ia/hw4_dog/in_bag"), 120));
             Assert.True(Dog.gameObject.activeSelf);
+
+            // In and out again before the first fade is done: both fades end and give the input back.
+            Assert.True(StandIn.RunUntil(() => Manager.State == InputState.Player, 120));
+            Manager.Player.transform.position = Door;
+            StandIn.Step();
+            Manager.Player.transform.position = Stairs;
+            StandIn.Step(240);
+            Assert.Equal(InputState.Player, Manager.State);
+            Assert.False(GameState.Instance.GetFlagValue("ia/hw4_dog/in_bag"));
         }
 
         #region Camera
@@ -165,6 +174,13 @@ namespace Game.Tests
             player.transform.position = new Vector3(18, 0, 0);
             StandIn.Step(180);
             Assert.Equal(xMax, camera.transform.position.x, 2);
+
+            // Another target, as the dog game sets: the camera keeps its height above it.
+            var dog = new GameObject("Dog").transform;
+            dog.position = new Vector3(2, 3, 0);
+            camera.SetNewGoal(dog);
+            StandIn.Step(180);
+            Assert.Equal(3 + 20, camera.transform.position.y, 2);
         }
 
         [Theory]
@@ -207,6 +223,16 @@ namespace Game.Tests
             Assert.Contains(offsets, x => x > 0);
             Assert.Contains(offsets, x => x < 0);
             Assert.All(offsets, x => Assert.InRange(x, -0.1f, 0.1f));
+
+            // Switched off mid-shake, the rig is back at rest at once.
+            ShakeCamera.ShakeEnabled = false;
+            try
+            {
+                StandIn.Step();
+                Assert.Equal(0, Offset());
+                Assert.Equal(0, Math.IEEERemainder(shake.transform.GetChild(0).eulerAngles.z, 360), 3);
+            }
+            finally { ShakeCamera.ShakeEnabled = true; }
 
             StandIn.Step(20);
             Assert.Equal(0, shake.Trauma);

@@ -335,7 +335,15 @@ namespace Game.Tests
             var audio = Singleton<BririRel.Audio.AudioManager>.Instance;
             audio.sounds = audio.sounds.Append(new Sound { name = "skill_charm", clip = AudioClip.Create("skill_charm", 44100, 1, 44100, false), volume = 1, pitch = 1 }).ToArray();
             BuildPlayerScene();
-            StandIn.Build(() => Thing("pw_plant", player.transform.position));
+            Interactable plant = null, pot = null;
+            AnimationRedirector redirect = null;
+            StandIn.Build(() =>
+            {
+                plant = Thing("pw_plant", player.transform.position, 5);
+                redirect = plant.gameObject.AddComponent<AnimationRedirector>();
+                (redirect.redirect, redirect.target, redirect.resolve) = ("Charm", "Charm", "Charm");
+                pot = Thing("pw_pot", player.transform.position);
+            });
             Define("skl/charm/learned", true);
             StandIn.Step();
 
@@ -356,6 +364,18 @@ namespace Game.Tests
 
             player.AskToGetBackControl();
             Assert.Equal(InputState.Player, input.State);
+
+            // The plant's redirect is on; leaving the pot, which has none, still removes the pot.
+            Assert.Equal("Charm", GameState.Instance.GetStringValue("tmp/player/animation_redirect"));
+            pot.transform.position = new Vector3(30, 1, 0);
+            StandIn.Step();
+            plant.transform.position = new Vector3(-30, 1, 0);
+            StandIn.Step();
+            Assert.False(player.CanInteractWithInteractable());
+            Assert.Null(GameState.Instance.GetStringValue("tmp/player/animation_redirect"));
+            var twin = new GameObject("Twin").AddComponent<AnimationRedirector>();
+            (twin.redirect, twin.target, twin.resolve) = ("Charm", "Charm", "Charm");
+            Assert.Equal(redirect.GetHashCode(), twin.GetHashCode());
         }
         [Fact]
         public void Soft_border_stops_the_player_runs_its_interaction_and_walks_the_player_back()
@@ -436,6 +456,13 @@ namespace Game.Tests
             Assert.True(look.GetComponent<Animator>().GetBool("Open"));
             Assert.Equal(new Vector3(0, 0, 9), look.localPosition);
             Assert.Equal("bgm_exploration", Singleton<AudioManager>.Instance.currentSong);
+
+            // Two swaps in one frame leave one child, the last one.
+            GameState.Instance.ExecuteDefines(new Definitions { counterDefinition = new Dictionary<string, Func<int, int>> { ["ia/pw/gate"] = _ => 1 } });
+            GameState.Instance.ExecuteDefines(new Definitions { counterDefinition = new Dictionary<string, Func<int, int>> { ["ia/pw/gate"] = _ => 0 } });
+            StandIn.Step();
+            Assert.Equal(1, gate.transform.childCount);
+            Assert.StartsWith("Closed", gate.transform.GetChild(0).name);
         }
         [Fact]
         public void DoorSwitcher_points_the_spawned_door_at_its_destination()

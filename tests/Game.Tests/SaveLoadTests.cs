@@ -165,6 +165,14 @@ namespace Game.Tests
             Assert.Equal("Hallway", GameState.Instance.CurrentScene);
             Assert.Equal("FromOffice", GameState.Instance.LastSceneChangeTrigger);
             Assert.True(GameState.Instance.GetFlagValue(RoomName.stateIdentifierBeginning + "Hallway"));
+
+            // Moved into the current scene with the "Player" scene loaded afresh.
+            Player before = ThePlayer;
+            SceneChangeManager.Instance.MovePlayerToCurrentScene(true);
+            Assert.True(StandIn.RunUntil(() => State == InputState.SceneChange, 10));
+            Assert.True(StandIn.RunUntil(() => State == InputState.Player, 600));
+            Assert.NotSame(before, ThePlayer);
+            AssertPlayerAt(10);
         }
 
         [Fact]

@@ -85,9 +85,9 @@ namespace BririRel.Camera {
 
         public void SetNewGoal(Transform newTarget) {
             Debug.Log("follow: " + newTarget.gameObject.name);
-            // Uses the new target's world y as the height offset, unlike the player's half-height
-            // offset.
-            targetVerticalOffset = newTarget.position.y;
+            // The height follows the new target's own y, with no offset of its own, unlike the
+            // player's half-height offset.
+            targetVerticalOffset = 0;
             // Resets the SmoothDamp velocity so the previous motion does not carry into the new
             // target.
             transitionSpeed = new Vector3();

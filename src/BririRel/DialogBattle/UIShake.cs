@@ -23,6 +23,7 @@ namespace BririRel.DialogBattle
             {
                 shakedRect = transform.GetChild(0).GetComponent<RectTransform>();
             }
+            rect.anchoredPosition = Vector2.zero;
             // Only z is reset; the x and y rotations stay as they are.
             Vector3 rotation = shakedRect.eulerAngles;
             rotation.z = 0;

@@ -105,9 +105,6 @@ namespace BririRel.Environment {
                     else {
                         secondsFacingDoor = 0;
                     }
-                    // A moving frame yields twice, so each matching pass spans two fixed steps but
-                    // is counted as one.
-                    yield return waitForFixedUpdate;
                 }
                 else
                 {

@@ -27,8 +27,9 @@ namespace BririRel.Environment {
         }
 
         public Transform GetSpawnPosition(string spawnPointName) {
-            // Rebuilds the lookup on every call, so objects added later are found. An unknown name
-            // throws KeyNotFoundException.
+            // Rebuilds the lookup on every call, so objects added, renamed or removed later are
+            // seen. An unknown name throws KeyNotFoundException.
+            spawnPoints.Clear();
             this.GetAllSpawnPoints(this.gameObject);
             return spawnPoints[spawnPointName];
         }

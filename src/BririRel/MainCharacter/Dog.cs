@@ -169,11 +169,12 @@ namespace BririRel.MainCharacter
                 // An explicit position wins; without one the dog is placed on the player.
                 var position = spawnPosition ?? GetPositionInFrontOfPlayer();
                 transform.position = position;
+                // Activated first, since only an active agent takes a destination.
+                gameObject.SetActive(true);
                 navMeshAgent.enabled = true;
                 // Setting the destination to the spawn point clears any destination left over from
                 // before the teleport, which would otherwise make the dog walk away immediately.
                 navMeshAgent.SetDestination(position);
-                gameObject.SetActive(true);
                 return true;
             }
 

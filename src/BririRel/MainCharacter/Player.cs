@@ -322,9 +322,9 @@ namespace BririRel.MainCharacter
                 {
                     var matchesTrigger = entry.Item1.Equals(identifier);
                     // Leaving the interactable that started the redirect resolves it so the
-                    // animation does not stay stuck. This assumes that entry has an
-                    // AnimationRedirector.
-                    if (matchesTrigger && animationRedirectors && entry.Item2.GetComponent<AnimationRedirector>().Equals(animationRedirectors))
+                    // animation does not stay stuck. An entry without an AnimationRedirector
+                    // leaves it alone.
+                    if (matchesTrigger && animationRedirectors && animationRedirectors.Equals(entry.Item2.GetComponent<AnimationRedirector>()))
                     {
                         ResolveAnimationRedirect();
                     }
@@ -410,11 +410,13 @@ namespace BririRel.MainCharacter
             float horizontalInput = walkBackDirection.x;
             float verticalInput = walkBackDirection.z;
             float walkedDistance = 0f;
-            // Loops until the summed distance reaches the target; if Move returns 0 (blocked), it
-            // never ends and input stays locked.
+            // Loops until the summed distance reaches the target; a blocked step ends it early, so
+            // input is not locked for good.
             while (walkedDistance < distanceToWalk)
             {
-                walkedDistance += Move(horizontalInput, verticalInput);
+                float stepDistance = Move(horizontalInput, verticalInput);
+                if (stepDistance < 0.001f) break;
+                walkedDistance += stepDistance;
                 yield return new WaitForSeconds(Time.fixedDeltaTime);
             }
             walkBackCoroutine = null;

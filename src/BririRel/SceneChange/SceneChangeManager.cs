@@ -399,6 +399,8 @@ namespace BririRel.SceneChange
                 if (forceUnloadPlayer)
                 {
                     yield return SceneManager.UnloadSceneAsync("Player");
+                    // Loaded afresh, so the level below gets a player to spawn.
+                    yield return LoadPlayer();
                 }
 
                 yield return SceneManager.LoadSceneAsync(destinationScene, LoadSceneMode.Additive);

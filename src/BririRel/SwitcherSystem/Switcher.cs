@@ -160,10 +160,12 @@ namespace BririRel.SwitcherSystem
             }
             else
             {
-                childPos = transform.GetChild(0).localPosition;
-                // Destroy is deferred to the end of the frame, so the old child still exists while
-                // the new one is set up.
-                Destroy(transform.GetChild(0).gameObject);
+                var oldChild = transform.GetChild(0);
+                childPos = oldChild.localPosition;
+                // Destroy is deferred to the end of the frame, so the old child is detached first:
+                // a second swap in the same frame then replaces the new child, not the old one.
+                oldChild.SetParent(null);
+                Destroy(oldChild.gameObject);
             }
             
             if (toInstantiate == null)
