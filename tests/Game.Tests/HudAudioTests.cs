@@ -165,6 +165,7 @@ namespace Game.Tests
                 Assert.True(StandIn.RunUntil(() => marker.Moveable, 30));
             }
             Move(-1);
+            Assert.Equal(2, at);
             Assert.Equal(entries[2].transform.position.y, marker.transform.position.y);
             Assert.True(Effects.isPlaying);
             Move(1);
@@ -289,6 +290,16 @@ namespace Game.Tests
             StandIn.Step(60);
             Assert.True(source.isPlaying && source.volume < 0.8f);
             Assert.True(StandIn.RunUntil(() => !source.isPlaying, 150));
+
+            // A track asked for while the stop still fades out keeps playing.
+            audio.ChangeMusic("bgm_exploration");
+            StandIn.Step(45);
+            audio.ChangeMusic("stop");
+            StandIn.Step(30);
+            audio.ChangeMusic("bgm_maintheme");
+            StandIn.Step(240);
+            Assert.True(Playing.isPlaying);
+            Assert.Equal("bgm_maintheme", Playing.clip.name);
         }
 
         [Fact]
@@ -310,6 +321,14 @@ namespace Game.Tests
             StandIn.Step(60);
             Assert.False(exploration.isPlaying);
             Assert.True(clerk.volume >= 0.8f);
+
+            // Stopped music comes back with the scene's track, even on the source that held it.
+            audio.StopMusic();
+            Assert.True(StandIn.RunUntil(() => !clerk.isPlaying, 240));
+            audio.ResetMusic();
+            StandIn.Step(60);
+            Assert.True(Playing.isPlaying);
+            Assert.Equal("bgm_exploration_clerk1", Playing.clip.name);
         }
 
         [Theory]

@@ -68,6 +68,11 @@ namespace Game.Tests
             Assert.Equal(Color.green, Block(outline).GetColor("_OutlineColor"));
             outline.ShowOutline = false;
             Assert.Equal(0, Block(outline).GetInt("_ShowOutline"));
+
+            // A renderer with no sprite yet still takes the outline.
+            outline.GetComponent<SpriteRenderer>().sprite = null;
+            outline.ShowOutline = true;
+            Assert.Equal(1, Block(outline).GetInt("_ShowOutline"));
         }
 
         [Fact]

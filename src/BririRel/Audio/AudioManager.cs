@@ -32,6 +32,11 @@ namespace BririRel.Audio {
 
 		public string currentSong;
 
+		/// <summary>
+		/// The fade of StopMusic, stopped by a ChangeMusic that comes before it ends.
+		/// </summary>
+		private Coroutine stopMusicRoutine;
+
 		#region Monobehaviour Methods
 		private void Start() {
 			// Applied in Start so saved volumes take effect as soon as the mixer is available.
@@ -94,7 +99,7 @@ namespace BririRel.Audio {
 			// "none" marks silence, so ResetMusic afterwards never takes it for a bgm_ track to
 			// sync with.
 			currentSong = "none";
-			StartCoroutine(FadeOut(audioSrc, 3));
+			stopMusicRoutine = StartCoroutine(FadeOut(audioSrc, 3));
 		}
 
 		public void ChangeMusic(string musicName) {
@@ -102,6 +107,11 @@ namespace BririRel.Audio {
 			if (musicName == "stop") {
 				StopMusic();
 				return;
+			}
+
+			// The source may still be fading out; that fade would stop the new track.
+			if (stopMusicRoutine != null) {
+				StopCoroutine(stopMusicRoutine);
 			}
 
 			AudioSource audioSrc, otherSrc;
@@ -282,7 +292,7 @@ namespace BririRel.Audio {
 			}
 			
 			// If the wanted clip is already playing, nothing restarts.
-			if (foundSound.clip != audioSrc.clip) {
+			if (foundSound.clip != audioSrc.clip || !audioSrc.isPlaying) {
 				otherSrc.clip = foundSound.clip;
 				otherSrc.volume = 0;
 				otherSrc.loop = foundSound.loop;

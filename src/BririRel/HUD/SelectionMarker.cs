@@ -167,6 +167,8 @@ namespace BririRel.HUD {
         public virtual void SetListPosition(int position) {
             LastPosition = ListPosition;
             ListPosition = ValidateListPosition(position);
+            // Steps over unselectable children first, so OnChange reports where the marker lands.
+            if (MaxIndex >= 0) GetTargetPosition(ListPosition);
             OnChange(ListPosition, LastPosition);
         }
 

@@ -81,8 +81,8 @@ namespace BririRel.Inventory
             float itemHeight = itemPrefab.GetComponent<RectTransform>().rect.height;
             int itemsAtSameTimeVisible = (int)Mathf.Floor(listHeight / itemHeight);
             // Spreads leftover height over the gaps, e.g. 500 tall and 100 per item gives 5 items
-            // and 0 spacing; with only one item fitting this divides by zero.
-            float spacing = (listHeight - itemsAtSameTimeVisible * itemHeight) / (itemsAtSameTimeVisible - 1);
+            // and 0 spacing; with only one item fitting, the leftover counts as one gap.
+            float spacing = (listHeight - itemsAtSameTimeVisible * itemHeight) / Mathf.Max(itemsAtSameTimeVisible - 1, 1);
             selector.AssociatedList.spacing = spacing;
             selector.ItemsVisibleAtSameTime = itemsAtSameTimeVisible;
             selector.MovementSize = itemHeight + selector.AssociatedList.spacing;

@@ -41,12 +41,12 @@ namespace BririRel.Inventory
                 }
                 else
                 {
-                    screenPosition = ItemsVisibleAtSameTime - 1;
                     Vector2 anPos = AssociatedList.GetComponent<RectTransform>().anchoredPosition;
                     // Each item step is one MovementSize, item height plus spacing, set by
-                    // InventoryManager.
-                    anPos.y += delta * MovementSize;
+                    // InventoryManager. Only the steps past the window's edge scroll.
+                    anPos.y += (screenPosition + delta - (ItemsVisibleAtSameTime - 1)) * MovementSize;
                     AssociatedList.GetComponent<RectTransform>().anchoredPosition = anPos;
+                    screenPosition = ItemsVisibleAtSameTime - 1;
                 }
             }
             else
@@ -57,10 +57,10 @@ namespace BririRel.Inventory
                 }
                 else
                 {
-                    screenPosition = 0;
                     Vector2 anPos = AssociatedList.GetComponent<RectTransform>().anchoredPosition;
-                    anPos.y += delta * MovementSize;
+                    anPos.y += (screenPosition + delta) * MovementSize;
                     AssociatedList.GetComponent<RectTransform>().anchoredPosition = anPos;
+                    screenPosition = 0;
                 }
             }
             ListPosition = position;

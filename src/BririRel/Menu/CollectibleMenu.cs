@@ -218,7 +218,7 @@ namespace BririRel.Menu
             collectibleViewPanelText.SetText(LocalizationManager.Instance.GetText(collectibleEntry.Collected ? collectibleEntry.DescriptionTextId : undiscoveredCollectible.DescriptionTextId));
 
             // If the sprite is missing, the unknown collectible's view image is shown.
-            Sprite image = Resources.Load<Sprite>(collectibleEntry.Collected ? collectibleEntry.ViewPanelImagePath : NO_COLLECTIBLES_IMAGE_PATH);
+            Sprite image = Resources.Load<Sprite>(collectibleEntry.Collected ? collectibleEntry.ViewPanelImagePath : undiscoveredCollectible.ViewPanelImagePath);
             CollectibleEntry unknownCollectible = new CollectibleEntry(UNKNOWN_COLLECTIBLE_ID);
             collectibleViewPanelImage.sprite = image != null ? image : Resources.Load<Sprite>(unknownCollectible.ViewPanelImagePath);
         }

@@ -30,8 +30,9 @@ namespace BririRel.Menu
         public void SetToggle(bool value)
         {
             PlayerPrefs.SetInt(parameter, value ? 1 : 0);
-            // Every toggle writes the camera shake flag, whatever its parameter is.
-            ShakeCamera.ShakeEnabled = value;
+            // Only the screen shake toggle writes the camera shake flag.
+            if (parameter == "ScreenShake")
+                ShakeCamera.ShakeEnabled = value;
         }
 
         public void SetInteractable(bool interactable)

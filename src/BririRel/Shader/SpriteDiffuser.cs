@@ -168,7 +168,7 @@ namespace BririRel.Shader
 
             // _MainTex is set explicitly because the block replaces the sprite's own texture
             // binding.
-            materialProperties.SetTexture(spriteTextureId, Renderer.sprite.texture);
+            materialProperties.SetTexture(spriteTextureId, Renderer.sprite != null ? Renderer.sprite.texture : Texture2D.blackTexture);
             materialProperties.SetFloat(specularId, Specular);
             materialProperties.SetFloat(smoothnessId, Smoothness);
             // With no emission sprite, black is used, which gives no glow regardless of colour or

@@ -51,7 +51,7 @@ namespace BririRel.Shader{
             if (materialProperties == null)
                 materialProperties = new MaterialPropertyBlock();
 
-            materialProperties.SetTexture(spriteTextureId, Renderer.sprite.texture);
+            materialProperties.SetTexture(spriteTextureId, Renderer.sprite != null ? Renderer.sprite.texture : Texture2D.blackTexture);
             materialProperties.SetFloat(specularId, Specular);
             materialProperties.SetFloat(smoothnessId, Smoothness);
             // With no emission sprite, the black texture is bound so the emission slot is never

@@ -351,7 +351,7 @@ namespace BririRel.Shader
             if (materialProperties == null)
                 materialProperties = new MaterialPropertyBlock();
 
-            materialProperties.SetTexture(spriteTextureId, Renderer.sprite.texture);
+            materialProperties.SetTexture(spriteTextureId, Renderer.sprite != null ? Renderer.sprite.texture : Texture2D.blackTexture);
             // The outline flags depend on the component being active and enabled, so disabling it
             // hides the outline without clearing showOutline.
             materialProperties.SetInt(showOutlineId, isActiveAndEnabled && showOutline ? 1 : 0);
