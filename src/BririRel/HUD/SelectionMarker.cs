@@ -168,7 +168,9 @@ namespace BririRel.HUD {
             LastPosition = ListPosition;
             ListPosition = ValidateListPosition(position);
             // Steps over unselectable children first, so OnChange reports where the marker lands.
-            if (MaxIndex >= 0) GetTargetPosition(ListPosition);
+            if (MaxIndex >= 0) {
+                GetTargetPosition(ListPosition);
+            }
             OnChange(ListPosition, LastPosition);
         }
 

@@ -415,7 +415,10 @@ namespace BririRel.MainCharacter
             while (walkedDistance < distanceToWalk)
             {
                 float stepDistance = Move(horizontalInput, verticalInput);
-                if (stepDistance < 0.001f) break;
+                if (stepDistance < 0.001f)
+                {
+                    break;
+                }
                 walkedDistance += stepDistance;
                 yield return new WaitForSeconds(Time.fixedDeltaTime);
             }
