@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BririRel.Serialization.Converter;
 using BririRel.Serialization.Schema;
-using FSDictionary = FullSerializer.fsData;
+using fsData = FullSerializer.fsData;
 using fsSerializer = FullSerializer.fsSerializer;
 using fsJsonParser = FullSerializer.fsJsonParser;
 using fsJsonPrinter = FullSerializer.fsJsonPrinter;
@@ -57,7 +57,7 @@ namespace BririRel.Serialization
 
         private static string Serialize<T>(T value)
         {
-            FSDictionary fsData = null;
+            fsData fsData = null;
             // Any failure or warning from FullSerializer is asserted, so invalid data is never
             // quietly accepted.
             Serializer.TrySerialize(typeof(T), value, out fsData).AssertSuccessWithoutWarnings();
@@ -66,7 +66,7 @@ namespace BririRel.Serialization
 
         private static T Deserialize<T>(string jsonString)
         {
-            FSDictionary data = fsJsonParser.Parse(jsonString);
+            fsData data = fsJsonParser.Parse(jsonString);
             object deserialized = null;
             Serializer.TryDeserialize(data, typeof(T), ref deserialized).AssertSuccessWithoutWarnings();
             
