@@ -1,5 +1,3 @@
-using SysDiag = System.Diagnostics;
-
 namespace BririRel.Serialization.Schema {
 	/// <summary>
 	/// Unknown is 0, so an entry left unset is not treated as a counter, flag or value.
