@@ -1,9 +1,18 @@
+using BririRel.State;
 using UnityEngine;
 
 namespace BririRel.Interactable
 {
-    /// <summary>
-    /// Receives the string id of an interactable event.
-    /// </summary>
-    public delegate void InteractableEventHandler(string eventCaseIdentifier);
+    public static class InteractableEventManager
+    {
+        /// <summary>
+        /// Subscribers receive the raw identifiers from an entry's events list, in list order.
+        /// </summary>
+        public static event InteractableEventHandler InteractableEvent;
+
+        public static void Invoke(string eventCaseIdentifier)
+        {
+            InteractableEvent?.Invoke(eventCaseIdentifier);
+        }
+    }
 }
