@@ -235,7 +235,7 @@ namespace BririRel.DialogSystem
                    $"{Application.streamingAssetsPath}/{LocalizationFolder}/{Info.Name}");
             
             // Every JSON file in lang/<culture name> is merged into one table. On a duplicate key
-            // the error is logged, and what wins depends on Merge, whose code is not shown here.
+            // the error is logged.
             var dictionaries = SerializationSystem.LoadAllStreamingJson<Dictionary<string, string>>($"{LocalizationFolder}/{Info.Name}");
             foreach (var dictionary in dictionaries)
             {
