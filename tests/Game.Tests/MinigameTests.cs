@@ -289,7 +289,7 @@ namespace Game.Tests
                 var data = ScriptableObject.CreateInstance<GridData>();
                 data.numberOfColumns = 5;
                 data.numberOfRows = 6;
-                data.obstacleData = Enumerable.Repeat(GridFieldType.E, 30).ToList();
+                data.obstacleData = Enumerable.Repeat(GridFieldType.Empty, 30).ToList();
                 data.obstacleData[1 * 5 + 2] = GridFieldType.Obstacle;
                 data.obstacleData[1 * 5 + 3] = GridFieldType.Pull;
                 data.obstacleData[2 * 5 + 3] = GridFieldType.Pulled;

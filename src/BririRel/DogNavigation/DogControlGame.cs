@@ -90,7 +90,7 @@ namespace BririRel.DogNavigation
                     // A move starting on a Return field is capped at 2 fields.
                     this.MoveNormally(direction, false, 2);
                     break;
-                case GridFieldType.E:
+                case GridFieldType.Empty:
                     this.MoveNormally(direction);
                     break;
                 case GridFieldType.Pull:
@@ -224,7 +224,7 @@ namespace BririRel.DogNavigation
         }
 
         /// <summary>
-        /// Input stays blocked for the whole move; only E and Pull fields give it back, Return and
+        /// Input stays blocked for the whole move; only Empty and Pull fields give it back, Return and
         /// Pulled chain another automatic move.
         /// </summary>
         private IEnumerator BlockInputWhileDogIsMoving(Vector3 goalPosition, GridFieldType goalField)
@@ -248,7 +248,7 @@ namespace BririRel.DogNavigation
 
             switch (goalField)
             {
-                case GridFieldType.E:
+                case GridFieldType.Empty:
                 case GridFieldType.Pull:
                     InputStateManager.Instance.State = InputState.Player;
                     break;

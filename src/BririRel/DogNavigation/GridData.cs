@@ -81,7 +81,7 @@ namespace BririRel.DogNavigation
             }
 
             GridFieldType field = this.obstacleData[this.GetIndexOfVectorInt(gridPosition)];
-            return field == GridFieldType.E ||
+            return field == GridFieldType.Empty ||
                    field == GridFieldType.Pulled;
         }
 

@@ -5,7 +5,7 @@ namespace BririRel.DogNavigation
     /// </summary>
     public enum GridFieldType
     {
-        E,
+        Empty,
         Pulled,
         Obstacle,
         Return,
