@@ -182,7 +182,7 @@ namespace BririRel.MainCharacter
 
         public void AskToGetBackControl()
         {
-            ((InputStateManagerPlayerContext)InputStateManager.Instance).EvaluateToGiveControlBackToPlayer();
+            InputStateManagerPlayerContext.Instance.EvaluateToGiveControlBackToPlayer();
         }
 
         public bool HandleItemUsage(ItemEntry item)
@@ -404,7 +404,7 @@ namespace BririRel.MainCharacter
             // Input is locked and marked as skill animation so player input cannot interfere while
             // walking back.
             InputStateManager.Instance.State = InputState.Animation;
-            ((InputStateManagerPlayerContext)InputStateManager.Instance).skillAnimationIsRunning = true;
+            InputStateManagerPlayerContext.Instance.skillAnimationIsRunning = true;
             // I would very much like to tween the player here.
             // Since it has been decided that we simply just want a short movement in the same direction again, we just perform an according movement.
             float horizontalInput = walkBackDirection.x;
@@ -423,7 +423,7 @@ namespace BririRel.MainCharacter
                 yield return new WaitForSeconds(Time.fixedDeltaTime);
             }
             walkBackCoroutine = null;
-            ((InputStateManagerPlayerContext)InputStateManager.Instance).skillAnimationIsRunning = false;
+            InputStateManagerPlayerContext.Instance.skillAnimationIsRunning = false;
             InputStateManager.Instance.State = InputState.Player;
 
         }
