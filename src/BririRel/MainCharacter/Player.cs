@@ -56,7 +56,7 @@ namespace BririRel.MainCharacter
         /// ResolveAnimationRedirect when moving, using another skill, or leaving the redirecting
         /// interactable.
         /// </summary>
-        private AnimationRedirector animationRedirectors;
+        private AnimationRedirector activeAnimationRedirector;
 
         public Vector3 DirectionVector { get; private set; }
 
@@ -141,7 +141,7 @@ namespace BririRel.MainCharacter
             {
                 // A new redirect is only considered when none is active; if one is active, the
                 // next skill resolves it instead.
-                if (CanInteractWithInteractable() && !animationRedirectors)
+                if (CanInteractWithInteractable() && !activeAnimationRedirector)
                 {
                     // If the detected Interactables ask for a different Skill-Animation, change behavior.
                     var animationRedirector = influencedInteractables.Last().Item2.GetComponent<AnimationRedirector>();
@@ -155,11 +155,11 @@ namespace BririRel.MainCharacter
                                 valueDefinition = new Dictionary<string, string> { ["tmp/player/animation_redirect"] = animationRedirector.target }
                             }
                         );
-                        animationRedirectors = animationRedirector;
+                        activeAnimationRedirector = animationRedirector;
                         skillName = animationRedirector.target;
                     }
                 }
-                else if (animationRedirectors)
+                else if (activeAnimationRedirector)
                 {
                     ResolveAnimationRedirect();
                 }
@@ -214,10 +214,10 @@ namespace BririRel.MainCharacter
         /// </summary>
         public float Move(float horizontalInput, float verticalInput)
         {
-            var tempVect = new Vector3(horizontalInput, 0, verticalInput);
+            var inputVector = new Vector3(horizontalInput, 0, verticalInput);
             // Input is turned into the player's local axes, normalized and scaled to speed, so
             // diagonal input is not faster.
-            DirectionVector = transform.TransformDirection(tempVect);
+            DirectionVector = transform.TransformDirection(inputVector);
             DirectionVector = DirectionVector.normalized;
             DirectionVector *= speed;
 
@@ -239,13 +239,13 @@ namespace BririRel.MainCharacter
             // how often this is called.
             controller.Move(vectorToUse * Time.fixedDeltaTime);
 
-            if (animationRedirectors)
+            if (activeAnimationRedirector)
             {
                 ResolveAnimationRedirect();
             }
 
             anim.SetBool("IsWalking", true);
-            ChangeViewDirection(tempVect);
+            ChangeViewDirection(inputVector);
             // Returns the distance actually moved, including vertical movement and collisions;
             // WalkBackAgain sums it.
             return (transform.position - lastPosition).magnitude;
@@ -303,8 +303,8 @@ namespace BririRel.MainCharacter
                     valueDefinition = new Dictionary<string, string> { ["tmp/player/animation_redirect"] = null }
                 }
             );
-            anim.SetTrigger(animationRedirectors.resolve);
-            animationRedirectors = null;
+            anim.SetTrigger(activeAnimationRedirector.resolve);
+            activeAnimationRedirector = null;
         }
 
         /// <summary>
@@ -324,7 +324,7 @@ namespace BririRel.MainCharacter
                     // Leaving the interactable that started the redirect resolves it so the
                     // animation does not stay stuck. An entry without an AnimationRedirector
                     // leaves it alone.
-                    if (matchesTrigger && animationRedirectors && animationRedirectors.Equals(entry.Item2.GetComponent<AnimationRedirector>()))
+                    if (matchesTrigger && activeAnimationRedirector && activeAnimationRedirector.Equals(entry.Item2.GetComponent<AnimationRedirector>()))
                     {
                         ResolveAnimationRedirect();
                     }
