@@ -167,7 +167,7 @@ namespace BririRel.MainCharacter
             if (AllowedToSpawn(spawnPointName))
             {
                 // An explicit position wins; without one the dog is placed on the player.
-                var position = spawnPosition ?? GetPositionInFrontOfPlayer();
+                var position = spawnPosition ?? GetPlayerPosition();
                 transform.position = position;
                 // Activated first, since only an active agent takes a destination.
                 gameObject.SetActive(true);
@@ -214,7 +214,7 @@ namespace BririRel.MainCharacter
             return floorLevel == dogLevel;
         }
 
-        private Vector3 GetPositionInFrontOfPlayer()
+        private Vector3 GetPlayerPosition()
         {
             return player.transform.position;
         }
