@@ -16,13 +16,12 @@ namespace BririRel.Camera {
         /// </summary>
         private void Awake()
         {
-            var tmpBounds = GetObjectBounds(gameObject);
-            bounds = tmpBounds ?? new Bounds(transform.position, Vector3.zero);
+            bounds = GetObjectBounds(gameObject) ?? new Bounds(transform.position, Vector3.zero);
         }
 
         private Bounds? GetObjectBounds(GameObject go)
         {
-            var bounds = GetRendererBounds(go);
+            var bounds = GetMeshColliderBounds(go);
             // Children are scanned only when this object has no mesh collider, unless
             // alwaysIncludeChildren is set.
             if (!bounds.HasValue || alwaysIncludeChildren)
@@ -64,9 +63,9 @@ namespace BririRel.Camera {
         }
 
         /// <summary>
-        /// Only mesh colliders count, despite the name; renderers are ignored.
+        /// Only mesh colliders count; renderers are ignored.
         /// </summary>
-        private static Bounds? GetRendererBounds(GameObject go)
+        private static Bounds? GetMeshColliderBounds(GameObject go)
         {
             var meshCollider =  go.GetComponent<MeshCollider>();
             if (meshCollider != null)
