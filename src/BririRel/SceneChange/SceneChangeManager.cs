@@ -41,7 +41,7 @@ namespace BririRel.SceneChange
         
         private Coroutine fadeRoutine;
         
-        private SceneChangeTrigger sct = null;
+        private SceneChangeTrigger sceneChangeTrigger = null;
         
         private Player player;
         private string lastScene;
@@ -285,12 +285,12 @@ namespace BririRel.SceneChange
                 yield return new WaitForSeconds(0.1f);
                 yield return LoadSceneAdditiveToPlayer(GameState.Instance.CurrentScene);
 
-                if (sct != null)
+                if (sceneChangeTrigger != null)
                 {
                     // Toggling the trigger off and on re-runs its OnDisable and OnEnable logic.
-                    sct.enabled = false;
-                    sct.enabled = true;
-                    sct = null;
+                    sceneChangeTrigger.enabled = false;
+                    sceneChangeTrigger.enabled = true;
+                    sceneChangeTrigger = null;
                 }
 
                 InteractionManager.Instance.AbortInteraction();
