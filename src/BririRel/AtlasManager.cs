@@ -35,19 +35,19 @@ namespace BririRel
         {
             Name = name;
             int index = 0;
-            int controlVariable = 0;
+            int spriteNumber = 0;
             foreach (var sprite in atlasSprite)
             {
                 //In case it is a number again, or we have a backup plan
 #pragma warning disable CS0219
-                if (int.TryParse(sprite.name, out controlVariable))
+                if (int.TryParse(sprite.name, out spriteNumber))
                 {
                     // A numeric name resets the counter past itself: sprites "3", "a", "b" land at
                     // 3, 4 and 5.
-                    spritesNumberWise[controlVariable] = sprite;
+                    spritesNumberWise[spriteNumber] = sprite;
                     // If a later sprite lands on an existing number, it replaces the earlier
                     // sprite.
-                    index = controlVariable + 1;
+                    index = spriteNumber + 1;
                 }
                 else if (fallbackOnCounterVariable)
                 {
