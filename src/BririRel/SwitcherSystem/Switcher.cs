@@ -172,18 +172,18 @@ namespace BririRel.SwitcherSystem
             {
                 return;
             }
-            GameObject instantiate = Instantiate(toInstantiate, transform);
-            instantiate.transform.localPosition = childPos;            
+            GameObject spawnedObject = Instantiate(toInstantiate, transform);
+            spawnedObject.transform.localPosition = childPos;            
             // A change at runtime activates the new object's reactions. The load-time setup
             // deactivates them, so a saved state shows the settled look without replaying
             // animations.
             if (asReaction)
             {
-                instantiate.GetComponentsInChildren<IReactional>().ForEach((reaction, _) => reaction.Activate());
+                spawnedObject.GetComponentsInChildren<IReactional>().ForEach((reaction, _) => reaction.Activate());
             }
             else
             {
-                instantiate.GetComponentsInChildren<IReactional>().ForEach((reaction, _) => reaction.Deactivate());
+                spawnedObject.GetComponentsInChildren<IReactional>().ForEach((reaction, _) => reaction.Deactivate());
             }
         }
         #endregion
