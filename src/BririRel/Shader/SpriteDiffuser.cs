@@ -19,7 +19,7 @@ namespace BririRel.Shader
         protected static readonly int specularId = UnityEngine.Shader.PropertyToID("_Specular");
         protected static readonly int smoothnessId = UnityEngine.Shader.PropertyToID("_Smoothness");
         protected static readonly int emissionId = UnityEngine.Shader.PropertyToID("_Emission");
-        protected static readonly int emssionColorId = UnityEngine.Shader.PropertyToID("_EmissionColor");
+        protected static readonly int emissionColorId = UnityEngine.Shader.PropertyToID("_EmissionColor");
         protected static readonly int emissionBrightnessId = UnityEngine.Shader.PropertyToID("_EmissionBrightness");
 
         [SerializeField, Range(0, 1)] private float specular;
@@ -175,7 +175,7 @@ namespace BririRel.Shader
             // brightness.
             materialProperties.SetTexture(emissionId,
                 Emission != null ? Emission.texture : Texture2D.blackTexture);
-            materialProperties.SetColor(emssionColorId, EmissionColor);
+            materialProperties.SetColor(emissionColorId, EmissionColor);
             materialProperties.SetFloat(emissionBrightnessId, EmissionBrightness);
             Renderer.SetPropertyBlock(materialProperties);
         }

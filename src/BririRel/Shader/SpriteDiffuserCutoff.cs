@@ -57,7 +57,7 @@ namespace BririRel.Shader{
             // With no emission sprite, the black texture is bound so the emission slot is never
             // left empty.
             materialProperties.SetTexture(emissionId, Emission != null ? Emission.texture : Texture2D.blackTexture);
-            materialProperties.SetColor(emssionColorId, EmissionColor);
+            materialProperties.SetColor(emissionColorId, EmissionColor);
             materialProperties.SetFloat(emissionBrightnessId, EmissionBrightness);
             materialProperties.SetFloat(alphaClipThresholdId, AlphaClipThreshold);
             Renderer.SetPropertyBlock(materialProperties);
