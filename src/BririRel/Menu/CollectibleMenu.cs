@@ -56,7 +56,7 @@ namespace BririRel.Menu
 
         private readonly List<CollectibleMenuEntry> collectibleMenuEntries = new List<CollectibleMenuEntry>();
 
-        private GameObject CurrentcollectibleMenuEntry;
+        private GameObject currentCollectibleMenuEntry;
         private Coroutine MoveViewportCoroutine;
 
         private bool DisplayCollectibleViewPanelText
@@ -130,13 +130,13 @@ namespace BririRel.Menu
             {
                 collectiblePopup.ClosePopupImmediately();
                 CollectibleMenuEntry menuEntry = collectibleMenuEntries.Single(entry => entry.collectibleId.Equals(currentCollectible.ID));
-                CurrentcollectibleMenuEntry = menuEntry.gameObject;
+                currentCollectibleMenuEntry = menuEntry.gameObject;
                 EventSystem.current.SetSelectedGameObject(menuEntry.gameObject);
                 StartCoroutine(DelayedFocus(menuEntry.GetComponent<ScrollOnSelect>()));
             }
             else if (defaultButton != null)
             {
-                CurrentcollectibleMenuEntry = defaultButton.gameObject;
+                currentCollectibleMenuEntry = defaultButton.gameObject;
                 EventSystem.current.SetSelectedGameObject(defaultButton.gameObject);
                 StartCoroutine(DelayedFocus(defaultButton.GetComponent<ScrollOnSelect>(), true));
             }
@@ -259,13 +259,13 @@ namespace BririRel.Menu
             {
                 // A jump between the first and last entry counts as a wrap-around and scrolls
                 // faster.
-                bool wrappingAround = Mathf.Abs(CurrentcollectibleMenuEntry.transform.GetSiblingIndex() - entry.transform.GetSiblingIndex()) == collectibleMenuEntryListContent.transform.childCount - 1;
+                bool wrappingAround = Mathf.Abs(currentCollectibleMenuEntry.transform.GetSiblingIndex() - entry.transform.GetSiblingIndex()) == collectibleMenuEntryListContent.transform.childCount - 1;
                 MoveViewportCoroutine = StartCoroutine(MoveViewPortOverTime(targetAnchoredPositionOffset, wrappingAround ? wrapAroundScrollSpeedMultiplier : 1));
             }
 
             // Updated only when the viewport moves, so the wrap check compares against the last
             // entry that caused a scroll.
-            CurrentcollectibleMenuEntry = entry;
+            currentCollectibleMenuEntry = entry;
         }
 
         /// <summary>
