@@ -79,22 +79,19 @@ namespace BririRel.Audio {
 		/// step.
 		/// </summary>
 		private IEnumerator FadeIn(AudioSource source, float endVolume) {
-			var endVol = endVolume;
-			while (source.volume < endVol) {
-				source.volume += endVol * Time.deltaTime / 0.7f;
+			while (source.volume < endVolume) {
+				source.volume += endVolume * Time.deltaTime / 0.7f;
 				yield return null;
 			}
 		}
 
 		public void StopMusic() {
-			AudioSource audioSrc, otherSrc;
+			AudioSource audioSrc;
 			if (musicAudioSource.isPlaying) {
 				audioSrc = musicAudioSource;
-				otherSrc = musicAudioSource2;
 			}
 			else {
 				audioSrc = musicAudioSource2;
-				otherSrc = musicAudioSource;
 			}
 			// "none" marks silence, so ResetMusic afterwards never takes it for a bgm_ track to
 			// sync with.
@@ -114,14 +111,12 @@ namespace BririRel.Audio {
 				StopCoroutine(stopMusicRoutine);
 			}
 
-			AudioSource audioSrc, otherSrc;
+			AudioSource audioSrc;
 			if (musicAudioSource.isPlaying) {
 				audioSrc = musicAudioSource;
-				otherSrc = musicAudioSource2;
 			}
 			else {
 				audioSrc = musicAudioSource2;
-				otherSrc = musicAudioSource;
 			}
 
 			if (!TryFindSound(musicName, out var foundSound)) {
