@@ -14,10 +14,6 @@ public class UITextGradient : BaseMeshEffect
         if (!enabled)
             return;
 
-        var graphic = this.graphic;
-        var rect = graphic.rectTransform.rect;
-		
-		
 		var dir = UIGradientUtils.RotationDir(m_angle);
 		var localPositionMatrix = UIGradientUtils.LocalPositionMatrix(new Rect(0, 0, 1, 1), dir);
 		
