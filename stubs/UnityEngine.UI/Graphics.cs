@@ -60,7 +60,6 @@ namespace UnityEngine.UI
 
     public abstract class BaseMeshEffect : MonoBehaviour
     {
-        protected Graphic graphic => GetComponent<Graphic>();
         public abstract void ModifyMesh(VertexHelper vh);
     }
 
