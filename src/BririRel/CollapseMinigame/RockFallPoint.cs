@@ -77,9 +77,9 @@ namespace BririRel.CollapseMinigame
 
         private void DrawRaycast(Vector3 raycastStart, Vector3 spawnPosition, bool hit, int length = 20)
         {
-            Debug.DrawLine(raycastStart, raycastStart + Vector3.down * 20, hit ? Color.cyan : Color.red, 1);
+            Debug.DrawLine(raycastStart, raycastStart + Vector3.down * length, hit ? Color.cyan : Color.red, 1);
             Debug.DrawLine(spawnPosition, transform.position, Color.grey, 1);
-            Debug.DrawLine(spawnPosition, spawnPosition + Vector3.down * 20, Color.grey, 1);
+            Debug.DrawLine(spawnPosition, spawnPosition + Vector3.down * length, Color.grey, 1);
         }
     }
 }

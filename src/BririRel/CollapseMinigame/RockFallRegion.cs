@@ -103,13 +103,13 @@ namespace BririRel.CollapseMinigame
         {
             // Rock 1
             // From worldspace of Rock to ground (up and back)
-            Debug.DrawLine(start + fromCenter * RockRadius, start + fromCenter * RockRadius + Vector3.down * 20, hit ? Color.cyan : Color.red, 1);
+            Debug.DrawLine(start + fromCenter * RockRadius, start + fromCenter * RockRadius + Vector3.down * length, hit ? Color.cyan : Color.red, 1);
             // From RockRegion to worldspace of Rock (up and back)
             Debug.DrawLine(start, start + fromCenter * RockRadius, hit ? Color.cyan : Color.red, 1);
 
             // Rock 2
             // From worldspace of Rock to ground (back)
-            Debug.DrawLine(start + Vector3.back * RockRadius, start + Vector3.back * RockRadius + Vector3.down * 20, hit2 ? Color.cyan : Color.red, 1);
+            Debug.DrawLine(start + Vector3.back * RockRadius, start + Vector3.back * RockRadius + Vector3.down * length, hit2 ? Color.cyan : Color.red, 1);
             // From RockRegion to worldspace of Rock (back)
             Debug.DrawLine(start, start + Vector3.back * RockRadius, hit2 ? Color.cyan : Color.red, 1);
 
@@ -117,7 +117,7 @@ namespace BririRel.CollapseMinigame
             Debug.DrawLine(start, transform.position, hit & hit2 ? Color.cyan : Color.red, 1);
 
             // From start straight down
-            Debug.DrawLine(start, start + Vector3.down * 20, Color.grey, 1);
+            Debug.DrawLine(start, start + Vector3.down * length, Color.grey, 1);
         }
 
         protected virtual void SpawnRock(Vector3 worldPosition)
